@@ -43,7 +43,7 @@ namespace EasyClassServer
                     EasyClassServer.Properties.Resources.Culture = new System.Globalization.CultureInfo("zh-TW");
                 }
 
-                ValvoroUtil.ECInit();
+                ValvoroUtil.InitECUtil();
                 ValvoroAV.AVInitialize();
 
                 //设置异常捕获拦截
@@ -69,6 +69,13 @@ namespace EasyClassServer
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
+            // The database handlers are detached before the database is closed, so later roster or
+            // group changes do not reach it.
+            TeacherRoster.Inst.RosterChanged -= new TeacherRoster.TeacherRosterChangedDelegate(DatabaseTunnel.DataBaseInst.OnTeacherRosterChanged);
+            StudentRoster.Inst.RosterChanged -= new StudentRoster.RosterChangedEventHandler(DatabaseTunnel.DataBaseInst.OnStudentRosterChanged);
+            GroupList.Inst.GroupChanged -= new GroupList.GroupChangedEventHandler(DatabaseTunnel.DataBaseInst.OnGroupChanged);
+            DatabaseTunnel.DataBaseInst.Close();
+            // Sets ESHWND under Interop back to 0 on exit.
             ValvoroUtil.SetRegInt("IxroRia\\EasyControl3\\Interop", "ESHWND", 0u);
             ValvoroAV.AVUninitialize();
             NetServer.Inst.Close();

@@ -1,16 +1,22 @@
-using Ralvetro.Log;
-using datasvr;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
-using Ralvetro.Utils;
-using Ralvetro.Ext;
-using Ralvetro.BraveNix;
 using EasyClassServer.Properties;
 
 namespace EasyClassServer
 {
+    //题目类型, 以(int)发给终端
+    public enum QAType
+    {
+        QA_SingleChoice,
+        QA_MultipleChoice,
+        QA_YesNo,
+        QA_Blank,
+        QA_LongBlank,   //手写, 答案为图片
+        QA_Photo,
+    }
+
     /// <summary>
     /// Answer key for one question. For choice and yes/no types, KeyCode holds one '0' or '1' per
     /// choice, read left to right as A, B, C and so on.
@@ -107,7 +113,7 @@ namespace EasyClassServer
                 case QAType.QA_MultipleChoice:
                 case QAType.QA_SingleChoice:
                 case QAType.QA_YesNo:
-                case QAType.QA_ShortBlank:
+                case QAType.QA_Blank:
                     return key1.KeyCode == key2.KeyCode;
 
                 default:
@@ -273,74 +279,6 @@ namespace EasyClassServer
             if (PropertyChanged != null)
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
-    }
-    public class QAAnswer : QAKey
-    {
-        private String _StudentId;
-        private String _StudentName;
-
-        /// <summary>
-        /// The name is read from the roster once and cached. Type is set before ChoiceCount so the
-        /// yes/no rule applies.
-        /// </summary>
-        public QAAnswer(String stuId, QAType type, int choiceCount)
-        {
-            _StudentId = stuId;
-            _StudentName = StudentRoster.Inst[stuId].Name;
-            Type = type;
-            ChoiceCount = choiceCount;
-        }
-
-        public String StudentId {
-            get {
-                return _StudentId;
-            }
-        }
-
-        public String StudentName {
-            get {
-                return _StudentName;
-            }
-        }
-
-        public BitmapImage Image {
-            get;
-            set;
-        }
-    }
-
-    public class QAAnswerCollection
-    {
-        String _StudentId;
-        string _StudentName;
-        System.Collections.ObjectModel.ObservableCollection<QAAnswer> _Answers = new System.Collections.ObjectModel.ObservableCollection<QAAnswer>();
-
-        /// <summary>
-        /// The student name is looked up once here and not refreshed later.
-        /// </summary>
-        public QAAnswerCollection(String stuId)
-        {
-            _StudentId = stuId;
-            _StudentName = StudentRoster.Inst[stuId].Name;
-        }
-
-        public string StudentId {
-            get {
-                return _StudentId;
-            }
-        }
-
-        public string StudentName {
-            get {
-                return _StudentName;
-            }
-        }
-
-        public System.Collections.ObjectModel.ObservableCollection<QAAnswer> Answers {
-            get {
-                return _Answers;
             }
         }
     }

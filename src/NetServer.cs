@@ -424,4 +424,13 @@ namespace EasyClassServer
 
     }
 
+    /// <summary>
+    /// 连接过的终端
+    /// </summary>
+    class NetClient
+    {
+        public string uniqueId;
+        public ulong sessionId;
+        public bool online;
+    }
 }

@@ -7,6 +7,18 @@ using System.Windows;
 
 namespace EasyClassServer
 {
+    //分组变化的类型
+    public enum GroupEventType
+    {
+        Group_Append,
+        Group_AppendMember,
+        Group_RemoveMember,
+        Group_NameChanged,
+        Group_LeaderChanged,
+        Group_Removed,
+        Group_Clear,
+    }
+
     /// <summary>
     /// Membership is not stored here. A student belongs to a group when its Student.Group equals
     /// GroupId.

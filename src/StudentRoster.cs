@@ -6,6 +6,17 @@ using log4net;
 
 namespace EasyClassServer
 {
+    //名册变化的类型
+    public enum RosterChangedEventType
+    {
+        Roster_Add,
+        Roster_Remove,
+        Roster_Update,
+        Roster_Online,
+        Roster_Offline,
+        Roster_Clear,
+    }
+
     /// <summary>
     /// loadFromDatabase is set only by Append. PropertyName is set only for per-property updates.
     /// </summary>

@@ -1072,6 +1072,174 @@ namespace EasyClassServer
 
         //------------------------------------------
         //
+        //  以外壳方式打开文件, wait非0时等待其结束
+        //
+        //------------------------------------------
+        public static int ECShellExecute(string filePath, string args, string dir, int show, int wait)
+        {
+            try
+            {
+                Process pro = new Process();
+                pro.StartInfo.FileName = filePath.Trim('"');
+                pro.StartInfo.Arguments = args;
+                pro.StartInfo.WorkingDirectory = dir;
+                pro.StartInfo.UseShellExecute = true;
+                pro.StartInfo.WindowStyle = (show != 0) ? ProcessWindowStyle.Normal : ProcessWindowStyle.Hidden;
+                pro.Start();
+                if (wait != 0)
+                    pro.WaitForExit();
+                pro.Close();
+                return 1;
+            }
+            catch (Exception e)
+            {
+                App.log.Debug(e);
+                return 0;
+            }
+        }
+
+        //------------------------------------------
+        //
+        //  传输进度回调, 返回非0时中止传输
+        //
+        //------------------------------------------
+        public delegate int PostProgDelegate(long cur, long total, IntPtr userdata);
+
+        //------------------------------------------
+        //
+        //  下载文件到dstDir, 文件路径写入outPath, 成功返回非0
+        //
+        //------------------------------------------
+        public static int DownloadFileFromUrl(string url, string dstDir, StringBuilder outPath, PostProgDelegate fnProg, IntPtr userdata)
+        {
+            string name = GetFileName(url);
+            int pos = name.IndexOfAny(new char[] { '?', '#' });
+            if (pos >= 0)
+                name = name.Substring(0, pos);
+            if (name == "")
+                name = Guid.NewGuid().ToString();
+            string filePath = Path.Combine(dstDir, Uri.UnescapeDataString(name));
+            try
+            {
+                Directory.CreateDirectory(dstDir);
+                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
+                httpRequest.Method = "GET";
+                httpRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.3; WOW64; Trident/7.0; rv:11.0) like Gecko";
+                using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
+                using (Stream responseStream = httpResponse.GetResponseStream())
+                using (FileStream fs = new FileStream(filePath, FileMode.Create))
+                {
+                    long total = httpResponse.ContentLength;
+                    long cur = 0;
+                    byte[] buff = new byte[8192];
+                    int nr;
+                    while ((nr = responseStream.Read(buff, 0, buff.Length)) > 0)
+                    {
+                        fs.Write(buff, 0, nr);
+                        cur += nr;
+                        if (fnProg != null && fnProg(cur, total, userdata) != 0)
+                            throw new OperationCanceledException(url);
+                    }
+                }
+                outPath.Clear();
+                outPath.Append(filePath);
+                return 1;
+            }
+            catch (Exception e)
+            {
+                App.log.Debug(e);
+                if (File.Exists(filePath))
+                    File.Delete(filePath);
+                return 0;
+            }
+        }
+
+        //------------------------------------------
+        //
+        //  以multipart/form-data上传表单和文件, 返回服务器的回应, 失败返回null
+        //
+        //------------------------------------------
+        public static string PostFile(string url, string filePath, JObject formData, PostProgDelegate fnProg, IntPtr userdata)
+        {
+            try
+            {
+                string boundary = "----" + Guid.NewGuid().ToString("N");
+                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(url);
+                httpRequest.Method = "POST";
+                httpRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.3; WOW64; Trident/7.0; rv:11.0) like Gecko";
+                httpRequest.ContentType = "multipart/form-data; boundary=" + boundary;
+
+                StringBuilder head = new StringBuilder();
+                if (formData != null)
+                {
+                    foreach (var one in formData)
+                    {
+                        head.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\r\n", boundary, one.Key, one.Value.ToString());
+                    }
+                }
+                // 文件必须是最后一个字段
+                head.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: application/octet-stream\r\n\r\n", boundary, GetFileName(filePath));
+                byte[] headData = Encoding.UTF8.GetBytes(head.ToString());
+                byte[] tailData = Encoding.UTF8.GetBytes(String.Format("\r\n--{0}--\r\n", boundary));
+
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    long total = fs.Length;
+                    httpRequest.ContentLength = headData.Length + total + tailData.Length;
+                    using (Stream stream = httpRequest.GetRequestStream())
+                    {
+                        stream.Write(headData, 0, headData.Length);
+                        long cur = 0;
+                        byte[] buff = new byte[8192];
+                        int nr;
+                        while ((nr = fs.Read(buff, 0, buff.Length)) > 0)
+                        {
+                            stream.Write(buff, 0, nr);
+                            cur += nr;
+                            if (fnProg != null && fnProg(cur, total, userdata) != 0)
+                                return null;
+                        }
+                        stream.Write(tailData, 0, tailData.Length);
+                    }
+                }
+
+                using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
+                using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8))
+                {
+                    return streamReader.ReadToEnd();
+                }
+            }
+            catch (Exception e)
+            {
+                App.log.Debug(e);
+                return null;
+            }
+        }
+
+        //------------------------------------------
+        //
+        //  由后缀名得到文件类型
+        //
+        //------------------------------------------
+        public static string GetFileType(string ext)
+        {
+            switch (ext.TrimStart('.').ToLower())
+            {
+                case "png": case "jpg": case "jpeg": case "bmp": case "gif":
+                    return "image";
+                case "mp4": case "avi": case "wmv": case "mov": case "mkv": case "flv":
+                    return "video";
+                case "mp3": case "wav": case "wma": case "aac": case "m4a":
+                    return "audio";
+                case "doc": case "docx": case "xls": case "xlsx": case "ppt": case "pptx": case "pdf": case "txt":
+                    return "document";
+                default:
+                    return "file";
+            }
+        }
+
+        //------------------------------------------
+        //
         //  结构体声明
         //
         //------------------------------------------
