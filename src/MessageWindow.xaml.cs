@@ -5,6 +5,20 @@ using System.Windows.Threading;
 
 namespace EasyClassServer {
     /// <summary>
+    /// 对话框的结果; 默认值RetNo, 所以用×关闭的窗口不会读成RetYes
+    /// </summary>
+    public enum DialogRetCode {
+        RetNo,
+        RetYes,
+        RetOk,
+    }
+
+    public enum MessageWindowType {
+        Message,    //只有确定按钮
+        YesNo,
+    }
+
+    /// <summary>
     /// MessageWindow.xaml 的交互逻辑
     /// </summary>
     public partial class MessageWindow : Window {
