@@ -355,6 +355,7 @@ namespace EasyClassServer
         public override void RemoveClassRoom(string classId)
         {
             ExecuteSQLCommand("delete from classrooms where uniqueId=@p0", classId);
+            TeacherAvailableClasses.Remove(classId);
         }
 
         public override ClassRoom CreateClassRoom()

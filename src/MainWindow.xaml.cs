@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Interop;
 using Newtonsoft.Json.Linq;
@@ -55,6 +56,39 @@ namespace EasyClassServer
             ValvoroUtil.SetRegInt("IxroRia\\EasyControl3\\Interop", "ESHWND", (uint)new WindowInteropHelper(this).EnsureHandle());
 
             HourglassWindow = new HourglassWindow();
+            StudentRoster.Inst.RosterChanged += (s, e) => UpdateCounter();
+            UpdateCounter();
+            BtnStudent.IsChecked = true;
+        }
+
+        /// <summary>
+        /// 在线人数/总人数
+        /// </summary>
+        private void UpdateCounter()
+        {
+            TBCounter.Text = string.Format(Properties.Resources.Home_CounterFmt, StudentRoster.Inst.OnlineRoster.Count, StudentRoster.Inst.Roster.Count);
+        }
+
+        /// <summary>
+        /// 选一个文件放到发送目录, 再通知这些学生的终端来取
+        /// </summary>
+        public void ShowSendFileDialog(List<string> ids)
+        {
+            System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
+            ofd.Title = Properties.Resources.SF_Tip1;
+            ofd.RestoreDirectory = true;
+            if (ofd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                return;
+
+            SendFileWindow win = new SendFileWindow(ofd.FileName) { Owner = this };
+            win.ShowDialog();
+            string url = ValvoroUtil.LocalFileToHttpUrl(ValvoroUtil.GetDocDirectory() + "\\Send\\" + ValvoroUtil.GetFileName(ofd.FileName));
+            if (win.SendOk && url != null)
+            {
+                JObject msg = new JObject();
+                msg["urls"] = new JArray(ValvoroUtil.UrlEncode(url));
+                NetServer.Inst.Send(ids, "com.ixroria.smartclass.msg.MsgFiles", msg);
+            }
         }
 
         /// <summary>
@@ -103,6 +137,39 @@ namespace EasyClassServer
                 }
             }
             RecvDispatcher(src, uniqueId, cmd, msg, data);
+        }
+
+        private void BtnStudent_Click(object sender, RoutedEventArgs e)
+        {
+            BtnStudent.IsChecked = true;
+            BtnGroup.IsChecked = false;
+            SiteViewCtrl.Visibility = Visibility.Visible;
+            GroupViewCtrl.Visibility = Visibility.Collapsed;
+        }
+
+        private void BtnGroup_Click(object sender, RoutedEventArgs e)
+        {
+            BtnStudent.IsChecked = false;
+            BtnGroup.IsChecked = true;
+            GroupViewCtrl.UpdateGroups();
+            SiteViewCtrl.Visibility = Visibility.Collapsed;
+            GroupViewCtrl.Visibility = Visibility.Visible;
+        }
+
+        private void BtnSendFile_Click(object sender, RoutedEventArgs e)
+        {
+            List<string> ids = StudentRoster.Inst.OnlineStudents;
+            if (ids.Count == 0)
+            {
+                MessageWindow.ShowMessage(this, Properties.Resources.Main_TipNoStudent, Properties.Resources.Home_Tip, 0);
+                return;
+            }
+            ShowSendFileDialog(ids);
+        }
+
+        private void BtnSettings_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow { Owner = this }.ShowDialog();
         }
 
         private void BtnHourglass_Click(object sender, RoutedEventArgs e)

@@ -25,9 +25,9 @@ namespace EasyClassServer
             InitializeComponent();
             var app = App.Current as App;
 
-            TBClassName.Text = DataManager.Inst.ClassName;
-            QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DataManager.Inst.ClassId, DataManager.Inst.ClassName), 400);
-            DataManager.Inst.PropertyChanged += App_PropertyChanged;
+            TBClassName.Text = DatabaseTunnel.DataBaseInst.ClassName;
+            QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DatabaseTunnel.DataBaseInst.ClassId, DatabaseTunnel.DataBaseInst.ClassName), 400);
+            DatabaseTunnel.DataBaseInst.PropertyChanged += App_PropertyChanged;
    
         }
 
@@ -60,26 +60,30 @@ namespace EasyClassServer
             if (e.PropertyName is "ClassId")
             {
                 //更新二维码
-                QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DataManager.Inst.ClassId, DataManager.Inst.ClassName), 400);
+                QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DatabaseTunnel.DataBaseInst.ClassId, DatabaseTunnel.DataBaseInst.ClassName), 400);
 
                 //遍历所有班级
                 foreach (ClassRoomItem item in ClassRoomListBox.Items)
                 {
                     // Only items whose Id matches the current class stay selected, so at most one
                     // does when ids are unique.
-                    item.IsSelected = item.CR.Id == DataManager.Inst.ClassId;
+                    item.IsSelected = item.CR.Id == DatabaseTunnel.DataBaseInst.ClassId;
                 }
             }
             else if (e.PropertyName is "ClassName")
             {
-                TBClassName.Text = DataManager.Inst.ClassName;
+                TBClassName.Text = DatabaseTunnel.DataBaseInst.ClassName;
                 //更新二维码
-                QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DataManager.Inst.ClassId, DataManager.Inst.ClassName), 400);
+                QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DatabaseTunnel.DataBaseInst.ClassId, DatabaseTunnel.DataBaseInst.ClassName), 400);
             }
         }
 
         private void Window_Initialized(object sender, EventArgs e)
         {
+            foreach (ClassRoom cr in DatabaseTunnel.DataBaseInst.GetClassRooms())
+            {
+                InsertClassRoomItem(cr);
+            }
         }
 
         /// <summary>
@@ -91,7 +95,7 @@ namespace EasyClassServer
             newItem.Width = 250;
             newItem.OnSelect += OnItemSelected;
             newItem.OnDelete += OnItemDeleted;
-            if (newItem.CR.Id == DataManager.Inst.ClassId)
+            if (newItem.CR.Id == DatabaseTunnel.DataBaseInst.ClassId)
             {
                 newItem.IsSelected = true;
             }
@@ -100,14 +104,15 @@ namespace EasyClassServer
 
 
         /// <summary>
-        /// Picking the current classroom again leaves DataManager untouched, but the clicked item
-        /// still becomes the only selected one.
+        /// Picking another classroom switches the class, which reloads the roster. Picking the
+        /// current one again changes nothing, but the clicked item still becomes the only selected
+        /// one.
         /// </summary>
         private void OnItemSelected(ClassRoomItem item, ClassRoom cr)
         {
-            if (cr.Id != DataManager.Inst.ClassId)
+            if (cr.Id != DatabaseTunnel.DataBaseInst.ClassId)
             {
-                DataManager.Inst.ClassName = cr.Name;
+                DatabaseTunnel.DataBaseInst.ClassId = cr.Id;
             }
             foreach (ClassRoomItem it in ClassRoomListBox.Items)
             {
@@ -117,11 +122,16 @@ namespace EasyClassServer
 
         private void OnItemDeleted(ClassRoomItem item, ClassRoom cr)
         {
-            MessageBox.Show(string.Format(Properties.Resources.Set_Tip1Fmt, cr.Name), Properties.Resources.Set_Tip, MessageBoxButton.YesNo);
+            if (MessageBox.Show(string.Format(Properties.Resources.Set_Tip1Fmt, cr.Name), Properties.Resources.Set_Tip, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            {
+                DatabaseTunnel.DataBaseInst.RemoveClassRoom(cr.Id);
+                ClassRoomListBox.Items.Remove(item);
+            }
         }
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
+            InsertClassRoomItem(DatabaseTunnel.DataBaseInst.CreateClassRoom());
         }
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)

@@ -32,6 +32,7 @@ namespace EasyClassServer.Tests
                 tunnel.RemoveClassRoom(a.Id);
                 Assert.Equal("", tunnel.QueryClassName(a.Id));
                 Assert.Equal(Properties.Resources.Global_NewClass, tunnel.QueryClassName(b.Id));
+                Assert.Equal(new[] { DatabaseTunnel.publicClassId, b.Id }, tunnel.GetClassRooms().Select(r => r.Id));
             }
             finally
             {

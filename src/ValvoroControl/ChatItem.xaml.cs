@@ -72,12 +72,12 @@ namespace EasyClassServer.ValvoroControl
 
         private void FileContent_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ValvoroUtil.AsyncRunApp(ValvoroUtil.HttpUrlToLocalFile(_content));
+            ValvoroUtil.AsyncRunApp(ValvoroUtil.HttpUrlToLocalFile(_content), "", "", true);
         }
 
         private void ImageContent_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            ValvoroUtil.AsyncRunApp(ValvoroUtil.HttpUrlToLocalFile(_content));
+            ValvoroUtil.AsyncRunApp(ValvoroUtil.HttpUrlToLocalFile(_content), "", "", true);
         }
     }
 }

@@ -175,7 +175,7 @@ namespace EasyClassServer.ValvoroControl
             // The praise window only opens when the card shows at least one member.
             if (unids.Any())
             {
-                PraiseWindow praiseWindow = new PraiseWindow(unids) { Owner = HomeWindow.Inst };
+                PraiseWindow praiseWindow = new PraiseWindow(unids) { Owner = MainWindow.Inst };
                 praiseWindow.ShowDialog();
             }
         }
@@ -191,13 +191,13 @@ namespace EasyClassServer.ValvoroControl
             }
             else
             {
-                HomeWindow.Inst.ShowSendFileDialog(studentGroup.Member);
+                MainWindow.Inst.ShowSendFileDialog(studentGroup.Member);
             }
         }
         private void BtnChat_Click(object sender, RoutedEventArgs e)
         {
             // The same chat window instance is reused on every click.
-            _chatWindow.Owner = HomeWindow.Inst;
+            _chatWindow.Owner = MainWindow.Inst;
             _chatWindow.Show(true);
         }
     }
