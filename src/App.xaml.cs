@@ -18,6 +18,14 @@ namespace EasyClassServer
 
         public static readonly ILog log = LogManager.GetLogger("ixroria");
 
+        /// <summary>
+        /// The program's icon, the one its main window shows.
+        /// </summary>
+        public static System.Windows.Media.ImageSource Icon
+        {
+            get { return Current.MainWindow?.Icon; }
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             //获取MUTEX_HANDLE

@@ -49,7 +49,7 @@ namespace EasyClassServer {
             // StudentRoster.Inst.
             foreach (var id in Group.Member) {
                 Student stu = StudentRoster.Inst[id];
-                if (stu.Logined) {
+                if (stu.Online) {
                     stu.Score += 1;
                 }
             }

@@ -166,9 +166,10 @@ namespace EasyClassServer
             var res = MessageBox.Show(Properties.Resources.Honor_Tip, Properties.Resources.Message_Title, MessageBoxButton.YesNo);
             if(res== MessageBoxResult.Yes)
             {
-                for(int i = 0; i < StudentRoster.Inst.Roster.Count; i++)
+                // Each change re-sorts the live roster through the board, so a copy is walked.
+                foreach (Student stu in StudentRoster.Inst.Roster.ToArray())
                 {
-                    StudentRoster.Inst.Roster[i].Score = 0;
+                    stu.Score = 0;
                 }
             }
         }

@@ -56,6 +56,12 @@ namespace EasyClassServer
             ValvoroUtil.SetRegInt("IxroRia\\EasyControl3\\Interop", "ESHWND", (uint)new WindowInteropHelper(this).EnsureHandle());
 
             HourglassWindow = new HourglassWindow();
+            // 光荣榜的悬浮按钮, 要在榜单打开之前创建
+            new HonourPane().Clicked += (s, e) => ShowHonoursBoard();
+            if (ValvoroUtil.GetProfileInt("SET", "ShowHonourBoard").GetValueOrDefault() != 0)
+            {
+                HonourPane.Inst.Show();
+            }
             StudentRoster.Inst.RosterChanged += (s, e) => UpdateCounter();
             UpdateCounter();
             BtnStudent.IsChecked = true;
@@ -112,6 +118,12 @@ namespace EasyClassServer
                     stu.SessionId = cli;
                     stu.Online = true;
                 }
+                // 答题或抢答进行中, 重新加入的终端补发开始消息
+                if (QAWindow.Inst != null)
+                {
+                    QAWindow.Inst.Rescue(uniqueId);
+                }
+                RaceWindow.Rescue(uniqueId);
             }
             else
             {
@@ -136,6 +148,14 @@ namespace EasyClassServer
                         ValvoroUtil.GetJsonString(msg, type), msg.Value<long>("timestamp"));
                 }
             }
+            else if (cmd == "com.ixroria.smartclass.msg.MsgDraviriaRace")
+            {
+                // 抢答: {sessionId}
+                if (!RaceWindow.IsNull() && ValvoroUtil.IsJsonContains(msg, "sessionId"))
+                {
+                    RaceWindow.Inst.Append(uniqueId, msg.Value<long>("sessionId"));
+                }
+            }
             RecvDispatcher(src, uniqueId, cmd, msg, data);
         }
 
@@ -154,6 +174,45 @@ namespace EasyClassServer
             GroupViewCtrl.UpdateGroups();
             SiteViewCtrl.Visibility = Visibility.Collapsed;
             GroupViewCtrl.Visibility = Visibility.Visible;
+        }
+
+        private void BtnTest_Click(object sender, RoutedEventArgs e)
+        {
+            // 答题时主窗口隐藏, 答题窗口关闭时再显示
+            if (QAWindow.Inst == null)
+            {
+                new QAWindow().Show();
+            }
+            QAWindow.Inst.Activate();
+            Hide();
+        }
+
+        private void BtnRace_Click(object sender, RoutedEventArgs e)
+        {
+            RaceWindow.Inst.Show();
+            RaceWindow.Inst.Activate();
+        }
+
+        private void BtnPraise_Click(object sender, RoutedEventArgs e)
+        {
+            RewardWindow.Inst.Show();
+            RewardWindow.Inst.Activate();
+        }
+
+        private void BtnHonor_Click(object sender, RoutedEventArgs e)
+        {
+            // 打开榜单, 关闭后留下悬浮按钮
+            ValvoroUtil.SetProfileInt("SET", "ShowHonourBoard", 1);
+            ShowHonoursBoard();
+        }
+
+        private void ShowHonoursBoard()
+        {
+            if (HonoursBoardWindow.Inst == null)
+            {
+                new HonoursBoardWindow().Show();
+            }
+            HonoursBoardWindow.Inst.Activate();
         }
 
         private void BtnSendFile_Click(object sender, RoutedEventArgs e)

@@ -374,7 +374,7 @@ namespace EasyClassServer
             InitializeComponent();
 
             ((MainWindow)Application.Current.MainWindow).RecvDispatcher += QAWindow_HandleRecv;
-            TBTacher.Text = DataManager.Inst.TeacherName;
+            TBTacher.Text = DatabaseTunnel.DataBaseInst.TeacherName;
 
             if (img != null)
                 QAImage.Source = img;
@@ -618,6 +618,7 @@ namespace EasyClassServer
         {
             Widgets.QAStuAnswer item = new Widgets.QAStuAnswer();
             item.SetAnswers(CurrentType, ChoiceCount, QuestionCount, c);
+            item.MouseDoubleClick += Item_MouseDoubleClick;
             _StuPanel.Children.Add(item);
         }
         #endregion

@@ -152,8 +152,8 @@ namespace EasyClassServer
                 json["event_name"] = "抢答数据";
                 json["begin_time"] = session;
                 json["end_time"] = GetTime();
-                json["teacher_id"] = DatabaseTunnel.Inst.TeacherId;
-                json["classroom_id"] = DatabaseTunnel.Inst.ClassId;
+                json["teacher_id"] = DatabaseTunnel.DataBaseInst.TeacherId;
+                json["classroom_id"] = DatabaseTunnel.DataBaseInst.ClassId;
 
                 JArray students = new JArray();
                 foreach (var stu in Roster)
@@ -253,7 +253,7 @@ namespace EasyClassServer
             return false;
         }
 
-        GroupItem1 FindGroup(string groupId)
+        GroupItem1 FindGroup(int groupId)
         {
             foreach (GroupItem1 item in this.GroupPanel.Children)
             {
@@ -287,7 +287,6 @@ namespace EasyClassServer
                 Roster.Add(stu);
                 int count = Roster.Count;
 
-                string groupName;
 
                 // Ranks 1–3 fill the podium controls and ranks 4–13 go into StudentPanel. Later
                 // answers are kept only in Roster and in their group.
@@ -318,10 +317,10 @@ namespace EasyClassServer
                     this.StudentPanel.Children.Add(item);
                 }
 
-                groupName = stu.Group;
-                if (!string.IsNullOrEmpty(groupName))
+                int groupId = stu.Group;
+                if (groupId != 0)
                 {
-                    var group = GroupList.Inst[groupName];
+                    var group = GroupList.Inst[groupId];
                     if (group != null)
                     {
                         GroupItem1 item = FindGroup(group.GroupId);

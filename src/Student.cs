@@ -236,6 +236,11 @@ namespace EasyClassServer
             }
         }
 
+        /// <summary>
+        /// Free slot for the window using the student, e.g. the race's answer time.
+        /// </summary>
+        public object Tag { get; set; }
+
         private int _score;
         public int Score
         {

@@ -142,6 +142,25 @@ namespace EasyClassServer
             }
         }
 
+        public int Count
+        {
+            get
+            {
+                return _groups.Count;
+            }
+        }
+
+        /// <summary>
+        /// The groups in id order.
+        /// </summary>
+        public List<StudentGroup> Sorted
+        {
+            get
+            {
+                return _groups.Values.OrderBy(g => g.GroupId).ToList();
+            }
+        }
+
         public void Clear()
         {
             _groups.Clear();

@@ -15,7 +15,7 @@ namespace EasyClassServer
         }
 
 
-        private int _index = 2;
+        private int _index = 0;
         public int Index
         {
             get { return _index; }
