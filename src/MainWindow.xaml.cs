@@ -22,6 +22,8 @@ namespace EasyClassServer
 
         public HourglassWindow HourglassWindow;
 
+        private PainterWindow _painter;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -176,6 +178,27 @@ namespace EasyClassServer
             GroupViewCtrl.Visibility = Visibility.Visible;
         }
 
+        private void BtnPainter_Click(object sender, RoutedEventArgs e)
+        {
+            // 白板只创建一次, 退出时它隐藏自己; 白板显示时主窗口隐藏
+            if (_painter == null)
+            {
+                _painter = new PainterWindow();
+                _painter.OnShow = bShow => Visibility = bShow ? Visibility.Hidden : Visibility.Visible;
+            }
+            _painter.Show(true);
+        }
+
+        private void BtnMagnifier_Click(object sender, RoutedEventArgs e)
+        {
+            new Widgets.Magnifier().Show(true, false);
+        }
+
+        private void BtnSpotlight_Click(object sender, RoutedEventArgs e)
+        {
+            new Widgets.Magnifier().Show(true, true);
+        }
+
         private void BtnTest_Click(object sender, RoutedEventArgs e)
         {
             // 答题时主窗口隐藏, 答题窗口关闭时再显示
@@ -185,6 +208,15 @@ namespace EasyClassServer
             }
             QAWindow.Inst.Activate();
             Hide();
+        }
+
+        private void BtnReview_Click(object sender, RoutedEventArgs e)
+        {
+            // 互评: 终端交上来的笔记在窗口中回放, 可以投票
+            if (!TaskManager.Inst[ECTaskID.TaskReview].IsRuning)
+            {
+                new VoteWindow(null).Show();
+            }
         }
 
         private void BtnRace_Click(object sender, RoutedEventArgs e)

@@ -91,7 +91,7 @@ namespace EasyClassServer
                 }
             }
 
-            foreach (StudentItem2 sitem in SiteLayout.Children)
+            foreach (ValvoroControl.StudentItem2 sitem in SiteLayout.Children)
             {
                 if (sitem.Stu.Id == vd.id)
                 {
@@ -108,7 +108,7 @@ namespace EasyClassServer
             int total = 0;
             foreach (var item in SiteLayout.Children)
             {
-                if ((item as StudentItem2).AttatchObj != null)
+                if ((item as ValvoroControl.StudentItem2).AttatchObj != null)
                 {
                     ++finish;
                 }
@@ -127,7 +127,7 @@ namespace EasyClassServer
                 QaIMG.Source = ValvoroUtil.LoadImage(fpath);
                 _FilePath = fpath;
             }
-            TaskManager.Inst[ECTaskID.TaskStaticScreen].IsRuning = true;
+            TaskManager.Inst[ECTaskID.TaskReview].IsRuning = true;
 
             Width = SystemParameters.PrimaryScreenWidth;
             Height = SystemParameters.PrimaryScreenHeight;
@@ -148,9 +148,18 @@ namespace EasyClassServer
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // 评改区和学生区并排放在画布上, 各占整个内容区
+            Canvas.SetLeft(CanvLayout, 0);
+            Canvas.SetTop(CanvLayout, 0);
+            CanvLayout.Width = ContentLayout.ActualWidth * 2;
+            CanvLayout.Height = ContentLayout.ActualHeight;
+            PlaceHolder.Width = SiteSVLayout.Width = ContentLayout.ActualWidth;
+            PlaceHolder.Height = SiteSVLayout.Height = ContentLayout.ActualHeight;
+            Canvas.SetLeft(SiteSVLayout, ContentLayout.ActualWidth);
+
             foreach (var stu in StudentRoster.Inst.OnlineRoster)
             {
-                StudentItem2 item = new StudentItem2(stu);
+                ValvoroControl.StudentItem2 item = new ValvoroControl.StudentItem2(stu);
                 item.SelectChanged += Item_SelectChanged;
                 item.Clicked += Item_Clicked;
                 SiteLayout.Children.Add(item);
@@ -175,13 +184,13 @@ namespace EasyClassServer
 
         private void Item_Clicked(object sender, RoutedEventArgs e)
         {
-            var item = sender as StudentItem2;
+            var item = sender as ValvoroControl.StudentItem2;
             var stu = item.Stu;
 
             int count = 0;
             for (int i = 0; i < SiteLayout.Children.Count; i++)
             {
-                if ((SiteLayout.Children[i] as StudentItem2).Selected)
+                if ((SiteLayout.Children[i] as ValvoroControl.StudentItem2).Selected)
                 {
                     ++count;
                 }
@@ -190,7 +199,7 @@ namespace EasyClassServer
             {
                 for (int i = 0; i < SiteLayout.Children.Count; i++)
                 {
-                    var tItem = SiteLayout.Children[i] as StudentItem2;
+                    var tItem = SiteLayout.Children[i] as ValvoroControl.StudentItem2;
                     if (tItem.Selected && tItem != item)
                     {
                         tItem.Selected = false;
@@ -202,7 +211,7 @@ namespace EasyClassServer
 
         private void Item_SelectChanged(object sender, RoutedEventArgs e)
         {
-            var item = sender as StudentItem2;
+            var item = sender as ValvoroControl.StudentItem2;
             var stu = item.Stu;
 
             if (item.Selected)
@@ -247,7 +256,7 @@ namespace EasyClassServer
             JObject obj = new JObject();
             obj["action"] = (int)VoteAction.VAStop;
             NetServer.Inst.Send(ValvoroConst.cmd_MsgVote, obj);
-            TaskManager.Inst[ECTaskID.TaskStaticScreen].IsRuning = false;
+            TaskManager.Inst[ECTaskID.TaskReview].IsRuning = false;
         }
 
         private void BtnMedal_Click(object sender, RoutedEventArgs e)
@@ -305,6 +314,8 @@ namespace EasyClassServer
 
         private void BtnVote_Click(object sender, RoutedEventArgs e)
         {
+            // 单击开始投票, 再单击结束
+            BtnVote.IsChecked = !BtnVote.IsChecked;
             if (BtnVote.IsChecked)
             {
                 if (ReviewLayout.Children.Count == 0)
@@ -368,7 +379,7 @@ namespace EasyClassServer
             ReviewLayout.Children.Clear();
             foreach (var ch in SiteLayout.Children)
             {
-                StudentItem2 item = ch as StudentItem2;
+                ValvoroControl.StudentItem2 item = ch as ValvoroControl.StudentItem2;
                 item.Selected = false;
                 item.Selected = selectedList.Contains(item.Stu);
             }

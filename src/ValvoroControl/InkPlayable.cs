@@ -327,7 +327,7 @@ namespace EasyClassServer.ValvoroControl
             {
                 App.log.Error(ex);
             }
-            return msPTS > Duration;
+            return timestamp > Duration;
         }
     }
 }
