@@ -210,7 +210,7 @@ namespace EasyClassServer
             // An empty path or one that is not an existing file shows a message and sends nothing.
             if (TBApkPath.Text == "" || !ValvoroUtil.IsFile(TBApkPath.Text))
             {
-                CommWindows.MessageWindow dlg = new CommWindows.MessageWindow(Properties.Resources.App_Tip1, Properties.Resources.Set_Tip, CommWindows.MessageWindowType.Message); ;
+                MessageWindow dlg = new MessageWindow(Properties.Resources.App_Tip1, Properties.Resources.Set_Tip, MessageWindowType.Message); ;
                 dlg.Owner = this;
                 dlg.ShowDialog();
                 return;

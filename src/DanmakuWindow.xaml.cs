@@ -7,6 +7,13 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace EasyClassServer {
+    //弹幕的走法
+    public enum DanmakuType {
+        Scrolling,  //从右向左滚动
+        Top,        //停在上方
+        Bottom,     //停在下方
+    }
+
     /// <summary>
     /// One caption on the overlay canvas. The constructor adds its TextBlock to the canvas, so the
     /// owner must remove it again when StepFrame returns false.

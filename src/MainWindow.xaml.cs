@@ -247,6 +247,32 @@ namespace EasyClassServer
             HonoursBoardWindow.Inst.Activate();
         }
 
+        private void BtnMira_Click(object sender, RoutedEventArgs e)
+        {
+            // 选几个在线的学生, 把他们的屏幕投到大屏上
+            if (StudentRoster.Inst.OnlineRoster.Count == 0)
+            {
+                MessageWindow.ShowMessage(this, Properties.Resources.Main_TipNoStudent, Properties.Resources.Home_Tip, 0);
+                return;
+            }
+            if (MiraWindow.Inst != null)
+            {
+                MiraWindow.Inst.Activate();
+                return;
+            }
+            MiraSelectWindow sel = new MiraSelectWindow { Owner = this };
+            sel.ShowDialog();
+            if (sel.Selected.Count > 0)
+            {
+                new MiraWindow(sel.Selected) { WindowState = WindowState.Maximized }.Show();
+            }
+        }
+
+        private void BtnAppMgr_Click(object sender, RoutedEventArgs e)
+        {
+            new AppManagerWindow { Owner = this }.ShowDialog();
+        }
+
         private void BtnSendFile_Click(object sender, RoutedEventArgs e)
         {
             List<string> ids = StudentRoster.Inst.OnlineStudents;

@@ -1,7 +1,3 @@
-using Ralvetro.Log;
-using Ralvetro.Utils;
-using EasyClassCloud;
-using EasyClassCloud.Res;
 using EasyClassServer.MediaLib;
 using Newtonsoft.Json.Linq;
 using System;
@@ -44,7 +40,7 @@ namespace EasyClassServer
             ItemIds = new List<string>(devs);
             Inst = this;
             Forward = _forward;
-            TaskManager.Inst[ECTaskID.TaskStudentMiracast].IsRuning = true;
+            TaskManager.Inst[ECTaskID.TaskMira].IsRuning = true;
         }
 
         GCHandle ud;
@@ -274,12 +270,14 @@ namespace EasyClassServer
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            AirPlay4.Inst.Close();
+            ud.Free();
             Inst = null;
             _keepRunning = false;
             // Join returns within about one 30 ms sleep once _keepRunning is false.
             _RenderThread.Join();
             NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDMiracastStop", new JObject(), null);
-            TaskManager.Inst[ECTaskID.TaskStudentMiracast].IsRuning = false;
+            TaskManager.Inst[ECTaskID.TaskMira].IsRuning = false;
         }
 
         private void BtnQuit_Click(object sender, RoutedEventArgs e)
@@ -331,6 +329,10 @@ namespace EasyClassServer
             // Quality 1 is requested for up to four devices, and 0 for more.
             jConfig["quality"] = (ItemIds.Count <= 4) ? 1 : 0;
             NetServer.Inst.Send(ItemIds, "com.ixroria.smartclass.msg.MsgHDMiracastStart", jConfig, null);
+
+            // AirPlay投屏也显示在这个窗口里, 回调通过ud找回窗口
+            ud = GCHandle.Alloc(this);
+            AirPlay4.Inst.Open(ItemIds.Count, DatabaseTunnel.DataBaseInst.ClassName, DatabaseTunnel.DataBaseInst.ClassId, AirPlayCallback, GCHandle.ToIntPtr(ud));
         }
     }
 }
