@@ -1107,6 +1107,26 @@ namespace EasyClassServer
 
         //------------------------------------------
         //
+        //  复制数据流并报告进度, 回调要求中止时返回false
+        //
+        //------------------------------------------
+        private static bool CopyWithProgress(Stream src, Stream dst, long total, PostProgDelegate fnProg, IntPtr userdata)
+        {
+            long cur = 0;
+            byte[] buff = new byte[8192];
+            int nr;
+            while ((nr = src.Read(buff, 0, buff.Length)) > 0)
+            {
+                dst.Write(buff, 0, nr);
+                cur += nr;
+                if (fnProg != null && fnProg(cur, total, userdata) != 0)
+                    return false;
+            }
+            return true;
+        }
+
+        //------------------------------------------
+        //
         //  下载文件到dstDir, 文件路径写入outPath, 成功返回非0
         //
         //------------------------------------------
@@ -1129,17 +1149,8 @@ namespace EasyClassServer
                 using (Stream responseStream = httpResponse.GetResponseStream())
                 using (FileStream fs = new FileStream(filePath, FileMode.Create))
                 {
-                    long total = httpResponse.ContentLength;
-                    long cur = 0;
-                    byte[] buff = new byte[8192];
-                    int nr;
-                    while ((nr = responseStream.Read(buff, 0, buff.Length)) > 0)
-                    {
-                        fs.Write(buff, 0, nr);
-                        cur += nr;
-                        if (fnProg != null && fnProg(cur, total, userdata) != 0)
-                            throw new OperationCanceledException(url);
-                    }
+                    if (!CopyWithProgress(responseStream, fs, httpResponse.ContentLength, fnProg, userdata))
+                        throw new OperationCanceledException(url);
                 }
                 outPath.Clear();
                 outPath.Append(filePath);
@@ -1184,21 +1195,12 @@ namespace EasyClassServer
 
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    long total = fs.Length;
-                    httpRequest.ContentLength = headData.Length + total + tailData.Length;
+                    httpRequest.ContentLength = headData.Length + fs.Length + tailData.Length;
                     using (Stream stream = httpRequest.GetRequestStream())
                     {
                         stream.Write(headData, 0, headData.Length);
-                        long cur = 0;
-                        byte[] buff = new byte[8192];
-                        int nr;
-                        while ((nr = fs.Read(buff, 0, buff.Length)) > 0)
-                        {
-                            stream.Write(buff, 0, nr);
-                            cur += nr;
-                            if (fnProg != null && fnProg(cur, total, userdata) != 0)
-                                return null;
-                        }
+                        if (!CopyWithProgress(fs, stream, fs.Length, fnProg, userdata))
+                            return null;
                         stream.Write(tailData, 0, tailData.Length);
                     }
                 }
