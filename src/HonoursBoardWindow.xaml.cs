@@ -87,6 +87,9 @@ namespace EasyClassServer
 
         private void Item_ScoreChanged(object sender, RoutedEventArgs e)
         {
+            // 已关闭的榜单的行仍在监听学生的分数, 不再重建
+            if (Inst != this)
+                return;
             // Keeps the current view, so a board of ten or fewer rows stays that way and an
             // expanded one stays expanded.
             if(HonorLayout.Children.Count <= 10)

@@ -49,6 +49,8 @@ namespace EasyClassServer
             // 最近用的班级, 没有则用公共班级
             DatabaseTunnel.DataBaseInst.ClassId = ValvoroUtil.GetProfileString("SET", "ClassId") ?? DatabaseTunnel.publicClassId;
             GroupList.Inst.SetGroups(DatabaseTunnel.DataBaseInst.GetGroups());
+            // 分组卡片(和各组的聊天窗口)在启动时创建, 之前收到的聊天消息才不会丢
+            GroupViewCtrl.UpdateGroups();
 
             // 网络服务的回调来自它自己的线程, 交给UI线程处理
             NetServer.Inst.OnEvent = (cli, uniqueId, conn) => Dispatcher.BeginInvoke(new Action(() => OnDeviceEvent(cli, uniqueId, conn)));
@@ -173,7 +175,6 @@ namespace EasyClassServer
         {
             BtnStudent.IsChecked = false;
             BtnGroup.IsChecked = true;
-            GroupViewCtrl.UpdateGroups();
             SiteViewCtrl.Visibility = Visibility.Collapsed;
             GroupViewCtrl.Visibility = Visibility.Visible;
         }
@@ -286,7 +287,13 @@ namespace EasyClassServer
 
         private void BtnSettings_Click(object sender, RoutedEventArgs e)
         {
+            // 换了班级, 名册已重新载入, 分组卡片随之重建
+            string classId = DatabaseTunnel.DataBaseInst.ClassId;
             new SettingsWindow { Owner = this }.ShowDialog();
+            if (classId != DatabaseTunnel.DataBaseInst.ClassId)
+            {
+                GroupViewCtrl.UpdateGroups();
+            }
         }
 
         private void BtnHourglass_Click(object sender, RoutedEventArgs e)

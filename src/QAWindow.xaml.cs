@@ -984,6 +984,8 @@ namespace EasyClassServer
         {
             QAStasticsLayout.Visibility = Visibility.Hidden;
             QAStudentLayout.Visibility = Visibility.Visible;
+            // 学生作答列表在画布右半边, 滑入才能看到
+            SwitchToStastics();
         }
         private void BtnSwitchToStastics_Click(object sender, RoutedEventArgs e)
         {
