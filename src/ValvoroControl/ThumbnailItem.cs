@@ -30,9 +30,14 @@ namespace EasyClassServer.ValvoroControl
             Content = layout;
         }
 
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        /// <summary>
+        /// 按下即选中, 并且不再交给外面的ScrollViewer: 它取得焦点会让页面面板隐藏.
+        /// ×按钮自己处理按下, 不会到这里
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(e);
+            base.OnMouseLeftButtonDown(e);
+            e.Handled = true;
             OnSelect(this);
         }
 

@@ -17,6 +17,8 @@ namespace EasyClassServer.ValvoroControl
             Minimum = 0;
             Maximum = 100;
             Width = 200;
+            // 按下时不取焦点, 否则所在的面板失去焦点而隐藏, 拖动中断
+            Focusable = false;
         }
 
         public double Pos
