@@ -149,39 +149,39 @@ namespace EasyClassServer
                 }
             }
             req.Timeout = timeout;
-            if (method == "POST" && body != null && body.Count > 0)
-            {
-                req.ContentType = type;
-                string postData = "";
-                if (type == CONTENT_TYPE_JSON)
-                {
-                    postData = body.ToString();
-                }
-                else if (type == CONTENT_TYPE_FORM)
-                {
-                    postData = GetWebStyleFormData(body);
-                }
-
-                // An unknown content type leaves postData empty, so the header is set but no body
-                // is written.
-                if (!string.IsNullOrEmpty(postData))
-                {
-                    byte[] byteRequest = System.Text.Encoding.UTF8.GetBytes(postData);
-                    using (var rsfs = req.GetRequestStream())
-                    {
-                        rsfs.Write(byteRequest, 0, byteRequest.Length);
-                    }
-                }
-            }
-
             string ret;
             try
             {
+                if (method == "POST" && body != null && body.Count > 0)
+                {
+                    req.ContentType = type;
+                    string postData = "";
+                    if (type == CONTENT_TYPE_JSON)
+                    {
+                        postData = body.ToString();
+                    }
+                    else if (type == CONTENT_TYPE_FORM)
+                    {
+                        postData = GetWebStyleFormData(body);
+                    }
+
+                    // An unknown content type leaves postData empty, so the header is set but no body
+                    // is written.
+                    if (!string.IsNullOrEmpty(postData))
+                    {
+                        byte[] byteRequest = System.Text.Encoding.UTF8.GetBytes(postData);
+                        using (var rsfs = req.GetRequestStream())
+                        {
+                            rsfs.Write(byteRequest, 0, byteRequest.Length);
+                        }
+                    }
+                }
                 ret = GetResponse((HttpWebResponse)req.GetResponse());
             }
             catch (WebException e)
             {
                 App.log.Warn(tempUrl + "\n" + e.Message);
+                e.Response?.Dispose();
                 ret = null;
             }
             return ret;

@@ -116,7 +116,8 @@ namespace EasyClassServer
                 reader.Close();
 
                 /// 更新上次登录时间
-                ExecuteSQLCommand("update teachers set lastLogin=@p0 where uniqueId=@p1", DateTime.Now.ToString(), TeacherId);
+                if (ret)
+                    ExecuteSQLCommand("update teachers set lastLogin=@p0 where uniqueId=@p1", DateTime.Now.ToString(), TeacherId);
 
                 return ret;
 

@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Configuration;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using System.ComponentModel;
@@ -83,7 +85,8 @@ namespace EasyClassServer
 
         private UInt32 hSrv;
 
-        private Dictionary<string, NetClient> clients = new Dictionary<string, NetClient>();
+        // Written from the native library's threads, which connect and disconnect devices at once.
+        private ConcurrentDictionary<string, NetClient> clients = new ConcurrentDictionary<string, NetClient>();
 
         //设备上下线
         private ConnectDelegate ConnectHandler = ConnectCallback;
@@ -159,15 +162,19 @@ namespace EasyClassServer
             {
                 JObject msg = new JObject();
                 msg["teacherName"] = DatabaseTunnel.DataBaseInst.TeacherName;
+                msg["teacherId"] = DatabaseTunnel.DataBaseInst.TeacherId;
                 Inst.Send("com.ixroria.smartclass.msg.MsgUpdateServerInfo", msg);
             }
             else if (e.PropertyName == "ClassId") // 班级id
             {
                 // A class change drops every connection and restarts the announcement, so devices
-                // reconnect to the new class instead of receiving an update message. The 0 passed
-                // to Disconnect is a session id.
+                // reconnect to the new class instead of receiving an update message.
                 StopBroadcastInformation();
-                Disconnect(hSrv, 0);
+                foreach (var client in clients.Values)
+                {
+                    if (client.online)
+                        Disconnect(hSrv, client.sessionId);
+                }
                 // Info is rebuilt on a worker thread; the database is read there, not on the
                 // caller's thread.
                 Task.Factory.StartNew(() =>
@@ -255,7 +262,7 @@ namespace EasyClassServer
             String ip = ValvoroUtil.YK_GetBindIp();
 
             JObject msg = new JObject();
-            msg["ftpUrl"] = String.Format("ftp://ftpd:password@{0}:17171/", ip);
+            msg["ftpUrl"] = String.Format("ftp://{1}:{2}@{0}:17171/", ip, ConfigurationManager.AppSettings["ftpUser"], ConfigurationManager.AppSettings["ftpPassword"]);
             msg["httpUrl"] = String.Format("http://{0}:27272/", ip);
             msg["platform"] = "windows";
             msg["teacherName"] = DatabaseTunnel.DataBaseInst.TeacherName;

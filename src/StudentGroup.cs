@@ -104,6 +104,14 @@ namespace EasyClassServer
             StudentRoster.Inst.RosterChanged += OnRosterChanged;
         }
 
+        /// <summary>
+        /// Stops listening to the roster; GroupList calls it when the group leaves the list.
+        /// </summary>
+        public void Detach()
+        {
+            StudentRoster.Inst.RosterChanged -= OnRosterChanged;
+        }
+
         public void AppendMessage(string id, string type, string content, long timeStamp)
         {
             MessageRecved(_groupId, id, type, content, timeStamp);
@@ -163,6 +171,8 @@ namespace EasyClassServer
 
         public void Clear()
         {
+            foreach (StudentGroup g in _groups.Values)
+                g.Detach();
             _groups.Clear();
             // Group id 0 and a null group mark the clear event.
             GroupChanged(0, null, GroupEventType.Group_Clear, null, null);
@@ -178,6 +188,7 @@ namespace EasyClassServer
             for (int id = 0; id < nGroups; ++id)
             {
                 StudentGroup g = new StudentGroup(id + 1);
+                this[g.GroupId]?.Detach();
                 _groups[g.GroupId] = g;
                 GroupChanged(g.GroupId, g, GroupEventType.Group_Append, null, null);
             }
@@ -223,6 +234,7 @@ namespace EasyClassServer
         {
             if (_groups.Keys.Contains(group))
             {
+                _groups[group].Detach();
                 _groups.Remove(group);
                 GroupChanged(group, null, GroupEventType.Group_Removed, null, null);
             }
@@ -246,6 +258,7 @@ namespace EasyClassServer
         {
             foreach (StudentGroup g in groups)
             {
+                this[g.GroupId]?.Detach();
                 _groups[g.GroupId] = g;
             }
         }

@@ -230,6 +230,7 @@ namespace EasyClassServer
                 if (stu.Id == uniqueId)
                 {
                     _StudentRoster.RemoveAt(i);
+                    stu.PropertyChanged -= Student_PropertyChanged;
                     RosterChanged(this, new RosterChangedEventArgs(RosterChangedEventType.Roster_Remove, stu));
                     return stu;
                 }
@@ -242,6 +243,8 @@ namespace EasyClassServer
             // No Roster_Clear event is raised when the roster is already empty.
             if (_StudentRoster.Any())
             {
+                foreach (Student stu in _StudentRoster)
+                    stu.PropertyChanged -= Student_PropertyChanged;
                 _StudentRoster.Clear();
                 RosterChanged(this, new RosterChangedEventArgs(RosterChangedEventType.Roster_Clear, (Student)null));
             }

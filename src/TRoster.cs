@@ -28,6 +28,8 @@ namespace EasyClassServer
             // repeated Id keeps the last one.
             foreach (var t in list)
             {
+                if (_teachers.Keys.Contains(t.Id))
+                    _teachers[t.Id].PropertyChanged -= OnTeacherPropertyChanged;
                 _teachers[t.Id] = t;
                 t.PropertyChanged += OnTeacherPropertyChanged;
             }
@@ -40,6 +42,7 @@ namespace EasyClassServer
             // append.
             if (_teachers.Keys.Contains(t.Id))
             {
+                _teachers[t.Id].PropertyChanged -= OnTeacherPropertyChanged;
                 _teachers[t.Id] = t;
                 t.PropertyChanged += OnTeacherPropertyChanged;
                 RosterChanged(t, TeacherRosterEvent.TRE_Update);
@@ -57,9 +60,9 @@ namespace EasyClassServer
             // it is a different instance.
             if (_teachers.Keys.Contains(t.Id))
             {
+                _teachers[t.Id].PropertyChanged -= OnTeacherPropertyChanged;
                 _teachers.Remove(t.Id);
                 RosterChanged(t, TeacherRosterEvent.TRE_Remove);
-                t.PropertyChanged -= OnTeacherPropertyChanged;
             }
         }
 

@@ -275,7 +275,7 @@ namespace EasyClassServer
             {
                 // The encoder is picked by the extension, lowercased; anything other than
                 // png/jpg/jpeg is written as BMP whatever its extension.
-                System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
+                using System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
                 System.Windows.Media.Imaging.BitmapEncoder encoder = null;
 
                 string suffix = getSuffix(filePath);
@@ -413,6 +413,7 @@ namespace EasyClassServer
                     image.Freeze();
                     stream.Close();
                 }
+                File.Delete(tempFilePath);
 
                 return image;
             }
@@ -710,7 +711,7 @@ namespace EasyClassServer
         {
             // The whole URL is lowercased, so the mapped local path is lowercase too.
             string url = localhostUrl.ToLower();
-            int pos = url.IndexOf('/', 7);
+            int pos = url.IndexOf('/', url.IndexOf("//") + 2);
             if (pos < 0)
                 return localhostUrl;
             return (GetDocDirectory() + "\\" + url.Substring(pos)).Replace("/", "\\").Replace("\\\\", "\\");
@@ -871,7 +872,7 @@ namespace EasyClassServer
                 using (Stream responseStream = httpResponse.GetResponseStream())
                 {
                     byte[] buff = new byte[8192];
-                    FileStream fs = new FileStream(filePath, FileMode.Create);
+                    using FileStream fs = new FileStream(filePath, FileMode.Create);
                     while (true)
                     {
                         int nr = responseStream.Read(buff, 0, 8192);

@@ -40,11 +40,25 @@ namespace EasyClassServer.Tests
                 t.Password = "456";
                 Assert.Equal(new[] { new[] { t.Id, "li", "456" } }, ReadTeachers(dbFile));
 
+                // Appending under a known Id replaces the object: the old one's edits no longer
+                // reach the table, and the new one appended twice reports each edit once.
+                var t2 = new Teacher(t.Id, "li", "456");
+                TeacherRoster.Inst.Append(t2);
+                TeacherRoster.Inst.Append(t2);
+                t.Name = "zhou";
+                Assert.Equal(new[] { new[] { t.Id, "li", "456" } }, ReadTeachers(dbFile));
+                int updates = 0;
+                TeacherRoster.TeacherRosterChangedDelegate count = (x, ev) => updates++;
+                TeacherRoster.Inst.RosterChanged += count;
+                t2.Name = "sun";
+                TeacherRoster.Inst.RosterChanged -= count;
+                Assert.Equal(1, updates);
+
                 TeacherRoster.Inst.Remove(t);
                 Assert.Empty(ReadTeachers(dbFile));
 
                 // A removed teacher's later edits no longer reach the table.
-                t.Name = "zhao";
+                t2.Name = "zhao";
                 Assert.Empty(ReadTeachers(dbFile));
             }
             finally
