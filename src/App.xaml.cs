@@ -62,6 +62,8 @@ namespace EasyClassServer
             }
             else
             {
+                // A second instance started nothing, so OnExit leaves the first one's state alone.
+                _appMutex = null;
                 Shutdown();
             }
         }
@@ -77,6 +79,8 @@ namespace EasyClassServer
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
+            if (_appMutex == null)
+                return;
             // The database handlers are detached before the database is closed, so later roster or
             // group changes do not reach it.
             TeacherRoster.Inst.RosterChanged -= new TeacherRoster.TeacherRosterChangedDelegate(DatabaseTunnel.DataBaseInst.OnTeacherRosterChanged);

@@ -219,7 +219,7 @@ namespace EasyClassServer {
                 int rndv = rd.Next(sum);
                 int target = 0;
                 for (int i = 0; i < maxLines; i++) {
-                    if (sums[i] >= rndv) {
+                    if (sums[i] > rndv) {
                         target = i;
                         break;
                     }

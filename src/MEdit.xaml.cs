@@ -96,10 +96,14 @@ namespace EasyClassServer
         /// <summary>
         /// The types must match. Two empty keys are equal whatever their codes. Choice, yes/no and
         /// short-blank keys compare their codes as exact strings, so "10" and "010" differ. Any
-        /// other type is equal only when both keys are empty.
+        /// other type is equal only when both keys are empty. A null key equals only null.
         /// </summary>
         public static bool compare(QAKey key1, QAKey key2)
         {
+            if (key1 is null || key2 is null)
+            {
+                return key1 is null && key2 is null;
+            }
             if (key1.Type != key2.Type)
             {
                 return false;
@@ -134,7 +138,8 @@ namespace EasyClassServer
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal keys always share their type, whatever their codes.
+            return Type.GetHashCode();
         }
 
         public override bool Equals(Object obj)

@@ -606,7 +606,7 @@ namespace EasyClassServer
             fileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
             // Hyphens stand in for the time separators because a colon is not allowed in Windows
             // file names.
-            fileDialog.FileName = System.DateTime.Now.ToString("yyyyMMdd hh-mm-ss");
+            fileDialog.FileName = System.DateTime.Now.ToString("yyyyMMdd HH-mm-ss");
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // Refreshes the thumbnail of the page being shown, so the export holds its latest
@@ -640,7 +640,7 @@ namespace EasyClassServer
             fileDialog.Filter = "Image|*.png";
             fileDialog.RestoreDirectory = true;
             fileDialog.InitialDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
-            fileDialog.FileName = System.DateTime.Now.ToString("yyyyMMdd hh-mm-ss");
+            fileDialog.FileName = System.DateTime.Now.ToString("yyyyMMdd HH-mm-ss");
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 inkCanv.Save(fileDialog.FileName);
@@ -828,6 +828,7 @@ namespace EasyClassServer
             if (ForceClose == false)
             {
                 e.Cancel = true;
+                Show(false);
             }
         }
 

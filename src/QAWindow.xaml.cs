@@ -616,7 +616,12 @@ namespace EasyClassServer
         }
         private void OnAppendStudentAnswer(QAAnswerCollection c)
         {
+            // A student who answers again replaces the earlier answer's widget.
+            var old = _StuPanel.Children.OfType<Widgets.QAStuAnswer>().FirstOrDefault(w => (string)w.Tag == c.StudentId);
+            if (old != null)
+                _StuPanel.Children.Remove(old);
             Widgets.QAStuAnswer item = new Widgets.QAStuAnswer();
+            item.Tag = c.StudentId;
             item.SetAnswers(CurrentType, ChoiceCount, QuestionCount, c);
             item.MouseDoubleClick += Item_MouseDoubleClick;
             _StuPanel.Children.Add(item);

@@ -107,6 +107,7 @@ namespace EasyClassServer
 
             Roster.Clear();
             StudentPanel.Children.Clear();
+            GroupPanel.Children.Clear();
             No2.Visibility = Visibility.Hidden;
             No3.Visibility = Visibility.Hidden;
 

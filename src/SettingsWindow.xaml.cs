@@ -28,6 +28,7 @@ namespace EasyClassServer
             TBClassName.Text = DatabaseTunnel.DataBaseInst.ClassName;
             QRCtrl.Source = ValvoroUtil.GenerateQR(GetClassRoomString(DatabaseTunnel.DataBaseInst.ClassId, DatabaseTunnel.DataBaseInst.ClassName), 400);
             DatabaseTunnel.DataBaseInst.PropertyChanged += App_PropertyChanged;
+            Closed += (s, e) => DatabaseTunnel.DataBaseInst.PropertyChanged -= App_PropertyChanged;
    
         }
 
@@ -139,6 +140,7 @@ namespace EasyClassServer
             var run = ((System.Windows.Documents.Hyperlink)e.OriginalSource).Inlines.FirstInline as Run;
             System.Diagnostics.Process pro = new System.Diagnostics.Process();
             pro.StartInfo.FileName = run.Text;
+            pro.StartInfo.UseShellExecute = true;
             pro.Start();
         }
 

@@ -25,6 +25,7 @@ namespace EasyClassServer
                 AccountLayout.Children.Add(ti);
             }
             TeacherRoster.Inst.RosterChanged += TeacherRosterChanged;
+            Closed += (s, e) => TeacherRoster.Inst.RosterChanged -= TeacherRosterChanged;
         }
 
         private void TeacherRosterChanged(Teacher t, TeacherRosterEvent ev)

@@ -189,7 +189,7 @@ namespace EasyClassServer
         {
             if (e.PropertyName == "ClassType")
             {
-                webView.CoreWebView2.ExecuteScriptAsync(string.Format("onDeviceTypeChange('{0}', {1});", _tag, DataManager.Inst.ClassType));
+                webView.CoreWebView2?.ExecuteScriptAsync(string.Format("onDeviceTypeChange('{0}', {1});", _tag, DataManager.Inst.ClassType));
             }
         }
 
@@ -225,7 +225,8 @@ namespace EasyClassServer
             {
                 // 不允许随意退出
                 e.Cancel = true;
-                await webView.CoreWebView2.ExecuteScriptAsync("beforeClose('" + getTag() + "');");
+                if (webView.CoreWebView2 != null)
+                    await webView.CoreWebView2.ExecuteScriptAsync("beforeClose('" + getTag() + "');");
             }
         }
     }

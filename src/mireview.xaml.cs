@@ -215,6 +215,7 @@ namespace EasyClassServer
                         }
                         Items.RemoveAt(i);
                         MainLayout.Children.Remove(it);
+                        it.Close();
                         break;
                     }
                 }
@@ -319,6 +320,7 @@ namespace EasyClassServer
                 NetServer.Inst.Send(item.DevId, "com.ixroria.smartclass.msg.MsgHDMiracastStop", new JObject(), null);
                 item.Close();
                 Items.RemoveAt(lastIndex);
+                MainLayout.Children.Remove(item);
                 return true;
             };
         }

@@ -44,6 +44,9 @@ namespace EasyClassServer.Tests
             Assert.True(Key(QAType.QA_MultipleChoice, "0000") == Key(QAType.QA_MultipleChoice, ""));
             // Image answers are never graded equal unless both are empty.
             Assert.False(Key(QAType.QA_Photo, "a.png") == Key(QAType.QA_Photo, "a.png"));
+            // A missing key equals only another missing key.
+            Assert.True(Key(QAType.QA_Blank, "42") != null);
+            Assert.True((QAKey)null == null);
         }
 
         [Fact]
