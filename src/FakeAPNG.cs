@@ -79,7 +79,7 @@ namespace EasyClassServer {
                     }
                     else {
                         this.RaiseEvent(new RoutedEventArgs(PlayFinishedEvent, this));
-                        _Timer.Stop();
+                        _Timer?.Stop();
                         return;
                         // STOP!
                     }

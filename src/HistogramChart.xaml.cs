@@ -65,7 +65,7 @@ namespace EasyClassServer
                         // group of 10, a group of 5 gets 100 px. This runs only when Count > 0, so
                         // max is at least 1 here.
                         r.Height = item.Data.Count * height / max;
-                        r.Fill = new SolidColorBrush(MyColors[i]);
+                        r.Fill = new SolidColorBrush(MyColors[i % MyColors.Length]);
                         sp.Children.Add(r);
 
                         // The click handler reads the data item back from Tag.

@@ -51,6 +51,8 @@ namespace EasyClassServer
 
             ImgPhoto.Source = stu.Photo;
             _stu.PropertyChanged += Stu_PropertyChanged;
+            // A rebuilt or closed board drops its rows, which then stop listening.
+            Unloaded += (s, e) => _stu.PropertyChanged -= Stu_PropertyChanged;
         }
 
         private void Stu_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -21,6 +21,7 @@ namespace EasyClassServer.ValvoroControl
             Width = 480;
             Height = 320;
             _group = group;
+            Unloaded += GroupSiteItem_Unloaded;
             StudentGroup studentGroup = GroupList.Inst[_group];
             if (studentGroup != null)
             {
@@ -62,6 +63,16 @@ namespace EasyClassServer.ValvoroControl
                 TBScore.Text = score.ToString();
             }
         }
+        /// <summary>
+        /// A card leaves its panel when the cards are rebuilt or it is closed; it then stops
+        /// listening, so neither the group list nor the students keep it alive.
+        /// </summary>
+        private void GroupSiteItem_Unloaded(object sender, RoutedEventArgs e)
+        {
+            GroupList.Inst.GroupChanged -= GroupChanged;
+            foreach (Student stu in StudentRoster.Inst.Roster)
+                stu.PropertyChanged -= Stu_PropertyChanged;
+        }
         private void Stu_PropertyChanged(Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Score")
@@ -85,6 +96,7 @@ namespace EasyClassServer.ValvoroControl
                         StudentItem stuItem = new StudentItem(StudentRoster.Inst[stuId]);
                         stuItem.FontSize = 12;
                         MemberLayout.Children.Add(stuItem);
+                        StudentRoster.Inst[stuId].PropertyChanged += Stu_PropertyChanged;
                     }
                     break;
                 case GroupEventType.Group_RemoveMember://移除成员

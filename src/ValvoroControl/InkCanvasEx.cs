@@ -1543,11 +1543,13 @@ namespace EasyClassServer.ValvoroControl
         }
 
         /// <summary>
-        /// Replays recorded ink on a 30 ms timer, with times measured from now. An exception while
-        /// the recording is being parsed is swallowed and no playback starts.
+        /// Replays recorded ink on a 30 ms timer, with times measured from now; an earlier playback
+        /// is stopped first. A recording that cannot be parsed is logged, no playback starts, and
+        /// onPlayFinished is raised at once.
         /// </summary>
         public void Play(JObject o)
         {
+            StopPlay();
             try
             {
                 InkPlayableCollection inkPlayableCollection = new InkPlayableCollection(this, o, ValvoroUtil.gettime());
@@ -1557,8 +1559,10 @@ namespace EasyClassServer.ValvoroControl
                 playtimer.Tag = inkPlayableCollection;
                 playtimer.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                App.log.Error(ex);
+                onPlayFinished();
             }
         }
 

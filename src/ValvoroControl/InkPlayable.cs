@@ -32,12 +32,15 @@ namespace EasyClassServer.ValvoroControl
             double endPTS = _pts + _duration;
             double currentTimestamp = timestamp + delta;
 
-            if (_pts > currentTimestamp)
+            // A step plays in the frames whose window [timestamp, currentTimestamp) has reached its
+            // start, and completes in the frame whose window passes its end, so a step of no
+            // duration (undo, redo, clear) runs in one frame only.
+            if (_pts >= currentTimestamp)
             {
                 return false;
             }
 
-            if(timestamp > endPTS)
+            if(endPTS < currentTimestamp)
             {
                 PlayCompleted = true;
             }

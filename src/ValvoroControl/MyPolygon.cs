@@ -48,7 +48,7 @@ namespace EasyClassServer.ValvoroControl
         public FillRule FillRule
         {
             get { return (FillRule)GetValue(FillRuleProperty); }
-            set { SetValue(FillRuleProperty, value); }
+            set { SetValue(FillRuleProperty, value); CacheDefiningGeometry(); }
         }
 
         protected override Geometry DefiningGeometry

@@ -68,7 +68,7 @@ namespace EasyClassServer.ValvoroControl
             else if (e.PropertyName == "Online")
             {
                 ThumbCtrl.Effect = stu.Online ? null : new GrayEffect();
-                ThumbCtrl.Source = stu.Photo;
+                ThumbCtrl.Source = SiteView.Inst.ShowPhoto ? stu.Photo : stu.Thumbnail;
             }
             else if (e.PropertyName == "Name")
             {
@@ -116,7 +116,8 @@ namespace EasyClassServer.ValvoroControl
         public bool OnMouseMove(Point pt, MouseEventArgs e)
         {
             // The item moves only while the left button is held and it is selected. The drag
-            // offset is added to the top-left stored at mouse down.
+            // offset is added to the scaled rect's top-left stored at mouse down, and the rect
+            // is placed back around the unscaled layout position.
             if (e.LeftButton == MouseButtonState.Pressed && Selected)
             {
                 Vector v = Point.Subtract(pt, LastDownPoint);
@@ -125,8 +126,8 @@ namespace EasyClassServer.ValvoroControl
                 // and a rect width of 130, X stays between 8 and 662.
                 newPoint.X = ValvoroUtil.min(ValvoroUtil.max(MARGIN, newPoint.X), SiteView.Inst.MainLayout.ActualWidth - LastDownRect.Width - MARGIN);
                 newPoint.Y = ValvoroUtil.min(ValvoroUtil.max(MARGIN, newPoint.Y), SiteView.Inst.MainLayout.ActualHeight - LastDownRect.Height - MARGIN);
-                Canvas.SetLeft(this, newPoint.X);
-                Canvas.SetTop(this, newPoint.Y);
+                Canvas.SetLeft(this, newPoint.X - (this.Width - LastDownRect.Width) / 2);
+                Canvas.SetTop(this, newPoint.Y - (this.Height - LastDownRect.Height) / 2);
                 return true;
             }
             return false;

@@ -31,16 +31,16 @@ namespace EasyClassServer.Widgets
 
         /// <summary>
         /// Runs on the capture thread. The frame is copied under the lock so the UI thread never
-        /// reads a half-written buffer. The buffer is sized from the first frame only, 4 bytes per
-        /// pixel: 1920×1080×4 = 8,294,400 bytes.
+        /// reads a half-written buffer. The buffer is sized again whenever the frame size changes,
+        /// linesize bytes per row: 1920×1080 with a linesize of 7680 gives 8,294,400 bytes.
         /// </summary>
         private void OnCapture(IntPtr pixelData, int width, int height, int linesize)
         {
             lock (locker)
             {
-                if (_PixelData == null)
+                if (_PixelData == null || _CamRect.Width != width || _CamRect.Height != height || _PixelBytes != linesize * height)
                 {
-                    _PixelBytes = width * height * 4;
+                    _PixelBytes = linesize * height;
                     _PixelData = new byte[_PixelBytes];
                     _CamRect = new Int32Rect(0, 0, width, height);
                 }
@@ -55,9 +55,9 @@ namespace EasyClassServer.Widgets
         {
             lock (locker)
             {
-                // The first call creates the bitmap and binds it to the Image. Pixels are written
-                // on later calls.
-                if (_VideoBitmap == null)
+                // The first call, and the first after a size change, creates the bitmap and binds it
+                // to the Image. Pixels are written on later calls.
+                if (_VideoBitmap == null || _VideoBitmap.PixelWidth != width || _VideoBitmap.PixelHeight != height)
                 {
                     // 3. Create a WriteableBitmap (32 BPP BGR).
                     _VideoBitmap = new WriteableBitmap(

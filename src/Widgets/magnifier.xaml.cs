@@ -133,8 +133,9 @@ namespace EasyClassServer.Widgets
                 // the crop starts at 0, and with the area against the right edge the crop ends at
                 // the right edge. Example: Width 1920, area 960, zoom 2 gives Left in 0..960,
                 // actualX = Left * 1440 / 960, so Left 960 crops 1440..1920.
-                double actualX = selectedRect.Left * (this.Width - selectedRect.Width / ZoomFactor) / (this.Width - selectedRect.Width);
-                double actualY = selectedRect.Top * (this.Height - selectedRect.Height / ZoomFactor) / (this.Height - selectedRect.Height);
+                // An area as wide or as high as the window has no travel and crops from 0.
+                double actualX = selectedRect.Width < this.Width ? selectedRect.Left * (this.Width - selectedRect.Width / ZoomFactor) / (this.Width - selectedRect.Width) : 0;
+                double actualY = selectedRect.Height < this.Height ? selectedRect.Top * (this.Height - selectedRect.Height / ZoomFactor) / (this.Height - selectedRect.Height) : 0;
                 // Converts WPF units to capture pixels, because the bitmap is sized from Screen
                 // bounds in pixels while Width is in device-independent units.
                 int x = (int)(actualX * imageWidth / this.Width);
@@ -481,6 +482,9 @@ namespace EasyClassServer.Widgets
             // and redraws.
             Point p = MagnifierCenterPoint;
             MagnifierCenterPoint = p;
+            // A round area is squared again and its circular clip follows the new size.
+            if (IsRound)
+                IsRound = true;
         }
 
         private void MagnifierWindow_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
