@@ -29,12 +29,11 @@ namespace EasyClassServer
         protected override void OnStartup(StartupEventArgs e)
         {
             //获取MUTEX_HANDLE
-            bool ret = false;
-            // ret is true only when this process created and now owns the mutex. Otherwise another
-            // instance holds it, and this one shuts down.
-            _appMutex = new System.Threading.Mutex(true, "9AF6A914-15AF-4DAC-9FAD-A1D47A184728", out ret);
+            // createdNew is true only when this process created and now owns the mutex. Otherwise
+            // another instance holds it, and this one shuts down.
+            _appMutex = new System.Threading.Mutex(true, "9AF6A914-15AF-4DAC-9FAD-A1D47A184728", out bool createdNew);
 
-            if (ret == true)
+            if (createdNew)
             {
                 base.OnStartup(e);
 

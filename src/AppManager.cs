@@ -42,8 +42,7 @@ namespace EasyClassServer
         {
             // A duplicate Id is ignored and raises no OnAppend, so a later AppInfo never replaces
             // the stored one.
-            bool bFound = _appDict.Keys.Contains(info.Id);
-            if (!bFound)
+            if (!_appDict.Keys.Contains(info.Id))
             {
                 _appDict[info.Id] = info;
                 this.OnAppend(info);
@@ -79,8 +78,8 @@ namespace EasyClassServer
     public partial class AppManagerItem : UserControl
     {
         private AppInfo _info;
-        public delegate void OnDeleteDelgate(AppManagerItem item);
-        public OnDeleteDelgate OnDelete = (a) => { };
+        public delegate void OnDeleteDelegate(AppManagerItem item);
+        public OnDeleteDelegate OnDelete = (a) => { };
 
         public AppManagerItem(AppInfo info)
         {
@@ -194,7 +193,7 @@ namespace EasyClassServer
             }
         }
 
-        private void btnBrows_Click(object sender, RoutedEventArgs e)
+        private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Forms.OpenFileDialog openFileDlg = new System.Windows.Forms.OpenFileDialog();
             openFileDlg.Filter = "APK|*.apk";
@@ -210,7 +209,7 @@ namespace EasyClassServer
             // An empty path or one that is not an existing file shows a message and sends nothing.
             if (TBApkPath.Text == "" || !ValvoroUtil.IsFile(TBApkPath.Text))
             {
-                MessageWindow dlg = new MessageWindow(Properties.Resources.App_Tip1, Properties.Resources.Set_Tip, MessageWindowType.Message); ;
+                MessageWindow dlg = new MessageWindow(Properties.Resources.App_Tip1, Properties.Resources.Set_Tip, MessageWindowType.Message);
                 dlg.Owner = this;
                 dlg.ShowDialog();
                 return;

@@ -60,8 +60,7 @@ namespace EasyClassServer
         {
             // These ServicePointManager settings are process-wide, so they apply to every
             // HttpWebRequest made in the app, not only to the ones made here.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12
-                                                    ;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.CheckCertificateRevocationList = false;
             // Allows many requests to the same host at once instead of the small default limit.
             ServicePointManager.DefaultConnectionLimit = 512;
@@ -130,7 +129,7 @@ namespace EasyClassServer
         /// covers 4xx and 5xx statuses, is logged and turned into a null result. Other exceptions
         /// reach the caller. The timeout is in milliseconds.
         /// </summary>
-        private static string SendPost(string url, Dictionary<string, string> header, JObject body, string method = "POST", string type = CONTENT_TYPE_JSON, int timeout = 12000)
+        private static string SendRequest(string url, Dictionary<string, string> header, JObject body, string method = "POST", string type = CONTENT_TYPE_JSON, int timeout = 12000)
         {
             var tempUrl = url;
             if (method == "GET" && body != null && body.Count > 0)
@@ -321,14 +320,14 @@ namespace EasyClassServer
         /// Adds the token and platform headers to every API call. This overload has a shorter
         /// default timeout than the static one.
         /// </summary>
-        private string SendPost(string path, JObject body, string method = "POST", string type = CONTENT_TYPE_JSON, int timeout = 8000)
+        private string SendRequest(string path, JObject body, string method = "POST", string type = CONTENT_TYPE_JSON, int timeout = 8000)
         {
             var header = new Dictionary<string, string>()
             {
                 { "token", Token },
                 { "platform", "TEACHER_PC" },
             };
-            return SendPost(ApiUrl + path, header, body, method, type, timeout);
+            return SendRequest(ApiUrl + path, header, body, method, type, timeout);
         }
 
         public int ClassState { get; private set; }
@@ -340,9 +339,9 @@ namespace EasyClassServer
         /// ref values and the class fields are changed only on a 200 reply, but a parse error late
         /// in the data can leave some of them already updated.
         /// </summary>
-        public bool GetStudentCounter(ref string str1, ref string str2, ref ulong cycle)
+        public bool GetStudentCounter(ref string firstLine, ref string secondLine, ref ulong cycle)
         {
-            var txt = SendPost("/pad/pc/rollPolling", null, "GET");
+            var txt = SendRequest("/pad/pc/rollPolling", null, "GET");
             if (string.IsNullOrEmpty(txt))
                 return false;
             try
@@ -351,8 +350,8 @@ namespace EasyClassServer
                 if (jo["code"].ToObject<int>() == 200)
                 {
                     var data = jo["data"] as JObject;
-                    str1 = data["firstLine"].ToObject<string>();
-                    str2 = data["secondLine"].ToObject<string>();
+                    firstLine = data["firstLine"].ToObject<string>();
+                    secondLine = data["secondLine"].ToObject<string>();
                     cycle = data["pollingTime"].ToObject<ulong>();
                     ClassState = data["startClassStatus"].ToObject<int>();
                     // A lessonId or sysSubjectId that is not an integer, such as null, keeps the
@@ -365,12 +364,12 @@ namespace EasyClassServer
                     var jClassList = data["schoolClassList"];
                     if (jClassList != null && jClassList.Type == JTokenType.Array)
                     {
-                        JArray JArrClassList = jClassList.ToObject<JArray>();
+                        JArray classList = jClassList.ToObject<JArray>();
                         // Only the first class is used. An empty array throws here, and the catch
                         // makes the method return false after the lines and cycle have already
                         // been set.
-                        SchoolClassId = JArrClassList[0]["schoolClassId"].ToObject<Int64>();
-                        ClassName = JArrClassList[0]["className"].ToObject<string>();
+                        SchoolClassId = classList[0]["schoolClassId"].ToObject<Int64>();
+                        ClassName = classList[0]["className"].ToObject<string>();
                     }
                     return true;
                 }
@@ -398,7 +397,7 @@ namespace EasyClassServer
             const string signUrl = "/oss/sign";
             var body = new JObject();
             body.Add("application", ValvoroUtil.GetFileType(fileInfo.Extension));
-            var txt = SendPost(signUrl, body, "GET");
+            var txt = SendRequest(signUrl, body, "GET");
             if (string.IsNullOrEmpty(txt))
                 return null;
             try
@@ -446,7 +445,7 @@ namespace EasyClassServer
             body.Add("resourceUrl", resUrl);
             body.Add("resourceExtension", ValvoroUtil.getSuffix(file));
             // A failed request returns null, so JObject.Parse throws and the catch returns false.
-            var txt = SendPost(url, body, "POST", CONTENT_TYPE_JSON);
+            var txt = SendRequest(url, body, "POST", CONTENT_TYPE_JSON);
             try
             {
                 return JObject.Parse(txt)["code"].ToObject<int>() == 200;
@@ -466,7 +465,7 @@ namespace EasyClassServer
             body.Add("attendClassId", AttendClassId);
             body.Add("resourceUrl", url);
             body.Add("resourceExtension", ValvoroUtil.getSuffix(file));
-            var txt = SendPost(urlPath, body, "POST", CONTENT_TYPE_JSON);
+            var txt = SendRequest(urlPath, body, "POST", CONTENT_TYPE_JSON);
             try
             {
                 return JObject.Parse(txt)["code"].ToObject<int>() == 200;
@@ -481,7 +480,7 @@ namespace EasyClassServer
         {
             try
             {
-                var txt = SendPost("/pad/attend/userAttendInfo", null, "GET");
+                var txt = SendRequest("/pad/attend/userAttendInfo", null, "GET");
                 var retObj = JObject.Parse(txt);
                 if (retObj["code"].ToObject<int>() == 200)
                 {
@@ -501,9 +500,9 @@ namespace EasyClassServer
         {
             try
             {
-                // SendPost already handles WebException; this catch also covers anything else so
+                // SendRequest already handles WebException; this catch also covers anything else so
                 // quitting never throws.
-                SendPost("/pad/pc/exit", null, "POST");
+                SendRequest("/pad/pc/exit", null, "POST");
             }
             catch
             {
@@ -620,7 +619,7 @@ namespace EasyClassServer
             {
                 var body = new JObject();
                 body["deviceType"] = ClassType;
-                var txt = SendPost("/pad/pc/menu", body, "GET");
+                var txt = SendRequest("/pad/pc/menu", body, "GET");
                 var retObj = JObject.Parse(txt);
                 if (retObj["code"].ToObject<int>() == 200)
                 {

@@ -104,7 +104,7 @@ namespace EasyClassServer
 
                 /// 获取教室列表
                 reader = new SQLiteCommand(
-                   string.Format("select * from classrooms"), _db)
+                   "select * from classrooms", _db)
                    .ExecuteReader();
                 while (reader.Read())
                 {
@@ -169,9 +169,9 @@ namespace EasyClassServer
                 }
                 reader.Close();
             }
-            catch (Exception r)
+            catch (Exception e)
             {
-                App.log.Warn("GetStudents Failed: " + r);
+                App.log.Warn("GetStudents Failed: " + e);
             }
 
             return ret;
@@ -298,7 +298,7 @@ namespace EasyClassServer
                         args["roomName"] = g.GroupName;
 
                         /// 组成员数组
-                        JArray ma = new JArray();
+                        JArray members = new JArray();
                         foreach (string memberId in g.Member)
                         {
                             Student st = StudentRoster.Inst[memberId];
@@ -314,14 +314,14 @@ namespace EasyClassServer
                                     m["photo"] = photoUrl;
                                 }
                             }
-                            ma.Add(m);
+                            members.Add(m);
                         }
 
                         JObject mem = new JObject();
                         mem["id"] = "teacherId";
                         mem["name"] = DatabaseTunnel.DataBaseInst.TeacherName;
-                        ma.Add(mem);
-                        args["members"] = ma;
+                        members.Add(mem);
+                        args["members"] = members;
 
 
                         NetServer.Inst.Send(stu.Id, "com.ixroria.smartclass.msg.MsgChatRoom", args);
@@ -375,7 +375,7 @@ namespace EasyClassServer
             {
                 /// 查询分组
                 var reader = new SQLiteCommand(
-                    string.Format("select * from groups"), _db)
+                    "select * from groups", _db)
                     .ExecuteReader();
                 while (reader.Read())
                 {
@@ -435,7 +435,7 @@ namespace EasyClassServer
                 else
                 {
                     command = new SQLiteCommand(
-                        string.Format("select * from teachers order by lastLogin desc"), _db);
+                        "select * from teachers order by lastLogin desc", _db);
                 }
                 
                 /// 查询教师信息

@@ -214,7 +214,7 @@ namespace EasyClassServer
         private void BtnReview_Click(object sender, RoutedEventArgs e)
         {
             // 互评: 终端交上来的笔记在窗口中回放, 可以投票
-            if (!TaskManager.Inst[ECTaskID.TaskReview].IsRuning)
+            if (!TaskManager.Inst[ECTaskID.TaskReview].IsRunning)
             {
                 new VoteWindow(null).Show();
             }

@@ -366,20 +366,20 @@ namespace EasyClassServer
             IntPtr ptrMsg = ToNative(msg.ToString());
             // Master is passed as the exclusion argument of SendToAll2; an empty Master becomes a
             // one-byte buffer holding just the terminator.
-            IntPtr ptr = ToNative(Master);
+            IntPtr ptrExcept = ToNative(Master);
             if (data != null)
             {
                 IntPtr ptrData = ToNative(data);
-                SendToAll2(hSrv, ptr, ptrCmd, ptrMsg, 0, ptrData, data.Length);
+                SendToAll2(hSrv, ptrExcept, ptrCmd, ptrMsg, 0, ptrData, data.Length);
                 Marshal.FreeHGlobal(ptrData);
             }
             else
             {
-                SendToAll2(hSrv, ptr, ptrCmd, ptrMsg, 0, IntPtr.Zero, 0);
+                SendToAll2(hSrv, ptrExcept, ptrCmd, ptrMsg, 0, IntPtr.Zero, 0);
             }
             Marshal.FreeHGlobal(ptrCmd);
             Marshal.FreeHGlobal(ptrMsg);
-            Marshal.FreeHGlobal(ptr);
+            Marshal.FreeHGlobal(ptrExcept);
         }
 
         public void Send(IEnumerable<string> dst, string cmd, JObject msg, byte[] data = null)

@@ -379,7 +379,7 @@ namespace EasyClassServer
             if (img != null)
                 QAImage.Source = img;
 
-            TaskManager.Inst[ECTaskID.TaskTest].IsRuning = true;
+            TaskManager.Inst[ECTaskID.TaskTest].IsRunning = true;
             _CurrentKey.PropertyChanged += _CurrentKey_PropertyChanged;
 
             TopGrid.Height = 1920 * SystemParameters.PrimaryScreenHeight / SystemParameters.PrimaryScreenWidth;
@@ -445,7 +445,7 @@ namespace EasyClassServer
         {
             ((MainWindow)Application.Current.MainWindow).RecvDispatcher -= QAWindow_HandleRecv;
             Application.Current.MainWindow.Visibility = Visibility.Visible;
-            TaskManager.Inst[ECTaskID.TaskTest].IsRuning = false;
+            TaskManager.Inst[ECTaskID.TaskTest].IsRunning = false;
             Inst = null;
         }
 

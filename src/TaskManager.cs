@@ -27,23 +27,23 @@ namespace EasyClassServer
 
     public class ECTask
     {
-        public delegate void StatusHandler(ECTaskID taskId, bool isRuning);
+        public delegate void StatusHandler(ECTaskID taskId, bool isRunning);
         public ECTaskID TaskID;
-        private bool _isRuning = false; 
+        private bool _isRunning = false; 
 
         /// <summary>
         /// The callback fires only on a real change, so setting the same value twice notifies once.
         /// </summary>
-        public bool IsRuning
+        public bool IsRunning
         {
-            get{ return _isRuning; }
+            get{ return _isRunning; }
 
             set
             {
-                if (_isRuning != value)
+                if (_isRunning != value)
                 {
-                    _isRuning = value;
-                    OnStatusChanged(TaskID, _isRuning);
+                    _isRunning = value;
+                    OnStatusChanged(TaskID, _isRunning);
                 }
             }
         }
@@ -92,7 +92,7 @@ namespace EasyClassServer
     //任务管理器
     public class TaskManager
     {
-        public delegate void StatusHandler(ECTaskID taskId, bool isRuning);
+        public delegate void StatusHandler(ECTaskID taskId, bool isRunning);
         /// <summary>
         /// Created once at type load, and the constructor is protected, so this is the only
         /// instance built here.
@@ -131,7 +131,7 @@ namespace EasyClassServer
             {
                 foreach (ECTask t in _taskList.Values)
                 {
-                    if (t.IsRuning)
+                    if (t.IsRunning)
                         return t;
                 }
                 return null;
@@ -139,9 +139,9 @@ namespace EasyClassServer
         }
 
         // 任务的状态有变化
-        private void OnStatusChangedImpl(ECTaskID taskId, bool isRuning)
+        private void OnStatusChangedImpl(ECTaskID taskId, bool isRunning)
         {
-            OnStatusChanged(taskId, isRuning);
+            OnStatusChanged(taskId, isRunning);
         }
 
         // 快照是否正在进行

@@ -21,11 +21,11 @@ namespace EasyClassServer
             _name = name;
         }
 
-        public Teacher(string id, string name, string psd)
+        public Teacher(string id, string name, string password)
         {
             _uniqueId = id;
             _name = name;
-            _password = psd;
+            _password = password;
         }
 
         /// <summary>

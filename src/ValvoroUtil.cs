@@ -72,7 +72,7 @@ namespace EasyClassServer
         public static extern void InitECUtil();
 
         [DllImport("ecutil.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int CaptureScreen(string savePath, int hasAplha);
+        public static extern int CaptureScreen(string savePath, int hasAlpha);
 
         [DllImport("ecutil.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public static extern void CopyBitmap1(IntPtr src, IntPtr dst);
@@ -757,9 +757,7 @@ namespace EasyClassServer
                 if ((bys[i] >= 48 && bys[i] <= 57) ||  // Digit
                     (bys[i] >= 65 && bys[i] <= 90) ||    // Uppercase
                     (bys[i] >= 97 && bys[i] <= 122) ||   // Lowercase
-                    bys[i] == 
-
-                    0x2D || bys[i] == 0x5F || bys[i] == 0x2E || bys[i] == 0x7E || bys[i] == 0x3A || bys[i] == 0x2F)
+                    bys[i] == 0x2D || bys[i] == 0x5F || bys[i] == 0x2E || bys[i] == 0x7E || bys[i] == 0x3A || bys[i] == 0x2F)
                     encodedUrl.Append((char)bys[i]);
                 else
                     encodedUrl.Append("%" + bys[i].ToString("x2"));

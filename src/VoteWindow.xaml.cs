@@ -127,7 +127,7 @@ namespace EasyClassServer
                 QaIMG.Source = ValvoroUtil.LoadImage(fpath);
                 _FilePath = fpath;
             }
-            TaskManager.Inst[ECTaskID.TaskReview].IsRuning = true;
+            TaskManager.Inst[ECTaskID.TaskReview].IsRunning = true;
 
             Width = SystemParameters.PrimaryScreenWidth;
             Height = SystemParameters.PrimaryScreenHeight;
@@ -256,7 +256,7 @@ namespace EasyClassServer
             JObject obj = new JObject();
             obj["action"] = (int)VoteAction.VAStop;
             NetServer.Inst.Send(ValvoroConst.cmd_MsgVote, obj);
-            TaskManager.Inst[ECTaskID.TaskReview].IsRuning = false;
+            TaskManager.Inst[ECTaskID.TaskReview].IsRunning = false;
         }
 
         private void BtnMedal_Click(object sender, RoutedEventArgs e)

@@ -40,7 +40,7 @@ namespace EasyClassServer
             ItemIds = new List<string>(devs);
             Inst = this;
             Forward = _forward;
-            TaskManager.Inst[ECTaskID.TaskMira].IsRuning = true;
+            TaskManager.Inst[ECTaskID.TaskMira].IsRunning = true;
         }
 
         GCHandle ud;
@@ -278,7 +278,7 @@ namespace EasyClassServer
             // Join returns within about one 30 ms sleep once _keepRunning is false.
             _RenderThread.Join();
             NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDMiracastStop", new JObject(), null);
-            TaskManager.Inst[ECTaskID.TaskMira].IsRuning = false;
+            TaskManager.Inst[ECTaskID.TaskMira].IsRunning = false;
         }
 
         private void BtnQuit_Click(object sender, RoutedEventArgs e)

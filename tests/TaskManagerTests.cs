@@ -14,11 +14,11 @@ namespace EasyClassServer.Tests
             TaskManager.Inst.OnStatusChanged += h;
             try
             {
-                TaskManager.Inst[ECTaskID.TaskReview].IsRuning = true;
-                TaskManager.Inst[ECTaskID.TaskReview].IsRuning = true;
+                TaskManager.Inst[ECTaskID.TaskReview].IsRunning = true;
+                TaskManager.Inst[ECTaskID.TaskReview].IsRunning = true;
                 Assert.Same(TaskManager.Inst[ECTaskID.TaskReview], TaskManager.Inst.RunningTask);
-                TaskManager.Inst[ECTaskID.TaskReview].IsRuning = false;
-                TaskManager.Inst[ECTaskID.TaskReview].IsRuning = false;
+                TaskManager.Inst[ECTaskID.TaskReview].IsRunning = false;
+                TaskManager.Inst[ECTaskID.TaskReview].IsRunning = false;
             }
             finally
             {

@@ -10,7 +10,7 @@ namespace EasyClassServer.MediaLib
         /// Unicode marshals name and id as UTF-16 wide strings.
         /// </summary>
         [DllImport("AirPlayLib.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int AirPlay_Start(int num, string name, string id, AirPlayEventDelegate fnEvent, IntPtr ptrUser);
+        public static extern int AirPlay_Start(int deviceCount, string name, string id, AirPlayEventDelegate fnEvent, IntPtr ptrUser);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate void AirPlayEventDelegate(int playerId, int ev, IntPtr ptrData, int len, IntPtr userdata);
@@ -37,11 +37,10 @@ namespace EasyClassServer.MediaLib
         /// The caller must keep fnEvent referenced until Close; native code holds only a function
         /// pointer, which dangles if the delegate is garbage collected.
         /// </summary>
-        public bool Open(int num, string name, string id, AirPlayEventDelegate fnEvent, IntPtr ptrUser)
+        public bool Open(int deviceCount, string name, string id, AirPlayEventDelegate fnEvent, IntPtr ptrUser)
         {
             // A nonzero native result is treated as started.
-            bool b = (AirPlay_Start(num, name, id, fnEvent, ptrUser) != 0);
-            return b;
+            return AirPlay_Start(deviceCount, name, id, fnEvent, ptrUser) != 0;
         }
 
         public void Close()
