@@ -57,14 +57,14 @@ namespace EasyClassServer
 
         private void BtnMoveOut_Click(object sender, RoutedEventArgs e)
         {
-            bool flag;
+            bool done;
 
             // Moves one selected item per pass and restarts, because changing Children while
             // enumerating it breaks the enumerator. For example, three selected items take four
             // passes, the last one finding nothing. Moved items keep their Selected state.
             do
             {
-                flag = true;
+                done = true;
                 foreach (Control ctrl in GroupLayout.Children)
                 {
                     StudentItem item = ctrl as StudentItem;
@@ -73,19 +73,19 @@ namespace EasyClassServer
                         item.Stu.Group = 0;
                         GroupLayout.Children.Remove(item);
                         NoGroupLayout.Children.Add(item);
-                        flag = false;
+                        done = false;
                         break;
                     }
                 }
-            } while (!flag);
+            } while (!done);
         }
 
         private void BtnMoveIn_Click(object sender, RoutedEventArgs e)
         {
-            bool flag;
+            bool done;
             do
             {
-                flag = true;
+                done = true;
                 foreach (Control ctrl in NoGroupLayout.Children)
                 {
                     StudentItem item = ctrl as StudentItem;
@@ -97,11 +97,11 @@ namespace EasyClassServer
 
                         NoGroupLayout.Children.Remove(item);
                         GroupLayout.Children.Add(item);
-                        flag = false;
+                        done = false;
                         break;
                     }
                 }
-            } while (!flag);
+            } while (!done);
         }
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

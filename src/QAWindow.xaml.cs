@@ -374,7 +374,7 @@ namespace EasyClassServer
             InitializeComponent();
 
             ((MainWindow)Application.Current.MainWindow).RecvDispatcher += QAWindow_HandleRecv;
-            TBTacher.Text = DatabaseTunnel.DataBaseInst.TeacherName;
+            TBTeacher.Text = DatabaseTunnel.DataBaseInst.TeacherName;
 
             if (img != null)
                 QAImage.Source = img;
@@ -404,11 +404,11 @@ namespace EasyClassServer
             Height = SystemParameters.PrimaryScreenHeight;
             QABk.Fill = new ImageBrush(new BitmapImage(new System.Uri("./data/QABK.png", UriKind.Relative)));
 
-            QAContentLayout.Width = lay1.ActualWidth * 2;
-            QAContentLayout.Height = lay1.ActualHeight;
+            QAContentLayout.Width = QAContentCanvas.ActualWidth * 2;
+            QAContentLayout.Height = QAContentCanvas.ActualHeight;
 
-            Canvas.SetTop(btnSwitch, lay1.ActualHeight - 60);
-            Canvas.SetLeft(btnSwitch, lay1.ActualWidth-90);
+            Canvas.SetTop(btnSwitch, QAContentCanvas.ActualHeight - 60);
+            Canvas.SetLeft(btnSwitch, QAContentCanvas.ActualWidth-90);
 
             Timer.Interval = TimeSpan.FromMilliseconds(400);
             Timer.Tick += Timer_Tick;
@@ -532,23 +532,23 @@ namespace EasyClassServer
 
             if (!QAKey.IsImageType(CurrentType))
             {
-                BtnSwitchToStastics.Visibility = Visibility.Visible;
+                BtnSwitchToStatistics.Visibility = Visibility.Visible;
                 QAStudentLayout.Visibility = Visibility.Hidden;
-                QAStasticsLayout.Visibility = Visibility.Visible;
+                QAStatisticsLayout.Visibility = Visibility.Visible;
             }
             else
             {
-                SwitchToStastics();
+                SwitchToStatistics();
             }
 
             NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDQAStop", new JObject());
         }
-        private void SwitchToStastics()
+        private void SwitchToStatistics()
         {
             double left = Canvas.GetLeft(QAContentLayout);
-            if (left > -lay1.ActualWidth / 2)
+            if (left > -QAContentCanvas.ActualWidth / 2)
             {
-                DoubleAnimation daLeft = new DoubleAnimation(left, -lay1.ActualWidth, TimeSpan.FromMilliseconds(300));
+                DoubleAnimation daLeft = new DoubleAnimation(left, -QAContentCanvas.ActualWidth, TimeSpan.FromMilliseconds(300));
                 Storyboard.SetTarget(daLeft, QAContentLayout);
                 Storyboard.SetTargetProperty(daLeft, new PropertyPath(Canvas.LeftProperty));
 
@@ -707,14 +707,14 @@ namespace EasyClassServer
             }
             if (vcam == "") return;
 
-            CommWindows.CameraWindow w1 = new CommWindows.CameraWindow(vcam);
-            w1.ShowDialog();
+            CommWindows.CameraWindow camWindow = new CommWindows.CameraWindow(vcam);
+            camWindow.ShowDialog();
 
-            if (w1.CaptureBitmap != null)
+            if (camWindow.CaptureBitmap != null)
             {
                 DelayedAction(new Action(() =>
                 {
-                    QAImage.Source = w1.CaptureBitmap;
+                    QAImage.Source = camWindow.CaptureBitmap;
                 }));
             }
         }
@@ -756,13 +756,13 @@ namespace EasyClassServer
             double left = Canvas.GetLeft(QAContentLayout);
             DoubleAnimation daLeft;
             Storyboard story = new Storyboard();
-            if (left < -lay1.ActualWidth / 2)
+            if (left < -QAContentCanvas.ActualWidth / 2)
             {
                 daLeft = new DoubleAnimation(left, 0, TimeSpan.FromMilliseconds(300));
             }
             else
             {
-                daLeft = new DoubleAnimation(left, -lay1.ActualWidth, TimeSpan.FromMilliseconds(300));
+                daLeft = new DoubleAnimation(left, -QAContentCanvas.ActualWidth, TimeSpan.FromMilliseconds(300));
             }
             Storyboard.SetTarget(daLeft, QAContentLayout);
             Storyboard.SetTargetProperty(daLeft, new PropertyPath(Canvas.LeftProperty));
@@ -853,9 +853,9 @@ namespace EasyClassServer
                 _StuPanel.SetBinding(Panel.WidthProperty, new Binding()
                 {
                     Path = new PropertyPath("ActualWidth"),
-                    ElementName = "QAStudentStasticsScrollLayout",
+                    ElementName = "QAStudentStatisticsScrollLayout",
                 });
-                QAStudentStasticsScrollLayout.Content = _StuPanel;
+                QAStudentStatisticsScrollLayout.Content = _StuPanel;
             }
             else
             {
@@ -864,9 +864,9 @@ namespace EasyClassServer
                 _StuPanel.SetBinding(Panel.WidthProperty, new Binding()
                 {
                     Path = new PropertyPath("ActualWidth"),
-                    ElementName = "QAStudentStasticsScrollLayout",
+                    ElementName = "QAStudentStatisticsScrollLayout",
                 });
-                QAStudentStasticsScrollLayout.Content = _StuPanel;
+                QAStudentStatisticsScrollLayout.Content = _StuPanel;
 
                 for (int i = 0; i < QuestionCount; i++)
                 {
@@ -899,36 +899,36 @@ namespace EasyClassServer
             if (QAKey.IsImageType(CurrentType))
             {
                 QAStudentLayout.Visibility = Visibility.Visible;
-                QAStasticsLayout.Visibility = Visibility.Hidden;
+                QAStatisticsLayout.Visibility = Visibility.Hidden;
             }
             else
             {
                 QAStudentLayout.Visibility = Visibility.Hidden;
-                QAStasticsLayout.Visibility = Visibility.Visible;
+                QAStatisticsLayout.Visibility = Visibility.Visible;
             }
 
-            JObject jParams2 = new JObject();
-            jParams2["type"] = (int)CurrentType;
-            jParams2["choiceCount"] = ChoiceCount;
-            jParams2["questionCount"] = QuestionCount;
-            jParams2["id"] = _QAID;
+            JObject jParams = new JObject();
+            jParams["type"] = (int)CurrentType;
+            jParams["choiceCount"] = ChoiceCount;
+            jParams["questionCount"] = QuestionCount;
+            jParams["id"] = _QAID;
             string filePath = ValvoroUtil.GetTempDirectory() + "\\QA_" + DateTime.Now.ToString("yyyyMMddHHmmss")+".JPG";
             string webPath = ValvoroUtil.LocalFileToHttpUrl(filePath);
             if (GetQuestionImage(filePath) && webPath != null)
             {
-                jParams2["imageUrl"] = webPath;
-                NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDQAStart", jParams2);
+                jParams["imageUrl"] = webPath;
+                NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDQAStart", jParams);
             }
             else
             {
-                NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDQAStart", jParams2, GetQuestionImage());
+                NetServer.Inst.Send("com.ixroria.smartclass.msg.MsgHDQAStart", jParams, GetQuestionImage());
             }
 
             DelayedAction(new Action(() =>
             {
-                QAContentLayout.Width = lay1.ActualWidth * 2;
+                QAContentLayout.Width = QAContentCanvas.ActualWidth * 2;
                 QAStudentLayout.Visibility = Visibility.Visible;
-                QAStasticsLayout.Visibility = Visibility.Hidden;
+                QAStatisticsLayout.Visibility = Visibility.Hidden;
             }));
 
             _IsStarted = true;
@@ -987,14 +987,14 @@ namespace EasyClassServer
         }
         private void BtnSwitchToStuAnswer_Click(object sender, RoutedEventArgs e)
         {
-            QAStasticsLayout.Visibility = Visibility.Hidden;
+            QAStatisticsLayout.Visibility = Visibility.Hidden;
             QAStudentLayout.Visibility = Visibility.Visible;
             // 学生作答列表在画布右半边, 滑入才能看到
-            SwitchToStastics();
+            SwitchToStatistics();
         }
-        private void BtnSwitchToStastics_Click(object sender, RoutedEventArgs e)
+        private void BtnSwitchToStatistics_Click(object sender, RoutedEventArgs e)
         {
-            QAStasticsLayout.Visibility = Visibility.Visible;
+            QAStatisticsLayout.Visibility = Visibility.Visible;
             QAStudentLayout.Visibility = Visibility.Hidden;
         }
         #endregion
@@ -1060,20 +1060,20 @@ namespace EasyClassServer
         {
             if (_IsStarted)
             {
-                JObject jParams2 = new JObject();
-                jParams2["type"] = (int)CurrentType;
-                jParams2["choiceCount"] = ChoiceCount;
-                jParams2["questionCount"] = QuestionCount;
-                jParams2["id"] = _QAID;
+                JObject jParams = new JObject();
+                jParams["type"] = (int)CurrentType;
+                jParams["choiceCount"] = ChoiceCount;
+                jParams["questionCount"] = QuestionCount;
+                jParams["id"] = _QAID;
                 if (_QAImagePath != null && System.IO.File.Exists(_QAImagePath))
                 {
                     string webPath = ValvoroUtil.LocalFileToHttpUrl(_QAImagePath);
-                    jParams2["imageUrl"] = webPath;
-                    NetServer.Inst.Send(devId, "com.ixroria.smartclass.msg.MsgHDQAStart", jParams2);
+                    jParams["imageUrl"] = webPath;
+                    NetServer.Inst.Send(devId, "com.ixroria.smartclass.msg.MsgHDQAStart", jParams);
                 }
                 else
                 {
-                    NetServer.Inst.Send(devId, "com.ixroria.smartclass.msg.MsgHDQAStart", jParams2, GetQuestionImage());
+                    NetServer.Inst.Send(devId, "com.ixroria.smartclass.msg.MsgHDQAStart", jParams, GetQuestionImage());
                 }
             }
         }

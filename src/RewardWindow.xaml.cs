@@ -178,12 +178,12 @@ namespace EasyClassServer
         }
 
         /// <summary>
-        /// Action 204 on close pairs with action 203 sent on load.
+        /// The window-closed action on close pairs with the window-opened action sent on load.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
             JObject obj = new JObject();
-            obj["action"] = 204;
+            obj["action"] = (int)DraviriaAction.ACTION_REWARD_WINDOW_CLOSED;
             NetServer.Inst.Send(NetServer.Inst.Master, "com.ixroria.smartclass.msg.MsgDraviria", obj);
             _inst = null;
         }
@@ -191,7 +191,7 @@ namespace EasyClassServer
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             JObject obj = new JObject();
-            obj["action"] = 203;
+            obj["action"] = (int)DraviriaAction.ACTION_REWARD_WINDOW_OPENED;
             NetServer.Inst.Send(NetServer.Inst.Master, "com.ixroria.smartclass.msg.MsgDraviria", obj);
         }
 
