@@ -83,7 +83,7 @@ namespace EasyClassServer
             PainterPage p = new PainterPage();
             Pages.Add(p);
             // Captures the page being left before the switch below.
-            inkCanv.CreateThumnail();
+            inkCanv.CreateThumbnail();
             inkCanv.Page = p;
 
             ThumbnailItem item = new ThumbnailItem();
@@ -394,7 +394,7 @@ namespace EasyClassServer
                 {
                     // The loop starts at 1, so the first page has no previous page and the button
                     // does nothing there.
-                    inkCanv.CreateThumnail();
+                    inkCanv.CreateThumbnail();
                     inkCanv.Page = Pages[i - 1];
                     break;
                 }
@@ -422,7 +422,7 @@ namespace EasyClassServer
             {
                 if (inkCanv.Page == Pages[i])
                 {
-                    inkCanv.CreateThumnail();
+                    inkCanv.CreateThumbnail();
                     inkCanv.Page = Pages[i + 1];
                     break;
                 }
@@ -560,7 +560,7 @@ namespace EasyClassServer
             {
                 this.pagesPane.Visibility = Visibility.Visible;
                 this.pagesPane.Focus();
-                inkCanv.CreateThumnail();
+                inkCanv.CreateThumbnail();
                 // Assumes ThumbnailPane holds at least Pages.Count items. The current page's
                 // thumbnail is refreshed first so that its preview is up to date.
                 for (int i = 0; i < Pages.Count; i++)
@@ -611,7 +611,7 @@ namespace EasyClassServer
             {
                 // Refreshes the thumbnail of the page being shown, so the export holds its latest
                 // strokes rather than the strokes it had when it was last left.
-                inkCanv.CreateThumnail();
+                inkCanv.CreateThumbnail();
 
                 IntPtr pdf = CreatePdf(fileDialog.FileName);
                 foreach (PainterPage P in Pages)

@@ -95,7 +95,7 @@ namespace EasyClassServer
             {
                 if (sitem.Stu.Id == vd.id)
                 {
-                    sitem.AttatchObj = vd;
+                    sitem.AttachObj = vd;
                     break;
                 }
             }
@@ -108,7 +108,7 @@ namespace EasyClassServer
             int total = 0;
             foreach (var item in SiteLayout.Children)
             {
-                if ((item as ValvoroControl.StudentItem2).AttatchObj != null)
+                if ((item as ValvoroControl.StudentItem2).AttachObj != null)
                 {
                     ++finish;
                 }
@@ -216,7 +216,7 @@ namespace EasyClassServer
 
             if (item.Selected)
             {
-                VoteData vd = item.AttatchObj as VoteData;
+                VoteData vd = item.AttachObj as VoteData;
                 ReviewItem item1 = new ReviewItem(item.Stu, vd);
                 ReviewLayout.Children.Add(item1);
             }

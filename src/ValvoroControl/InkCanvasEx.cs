@@ -231,23 +231,23 @@ namespace EasyClassServer.ValvoroControl
         /// </summary>
         private Point GetCenterPoint()
         {
-            double num = double.MaxValue;
-            double num2 = double.MaxValue;
-            double num3 = double.MinValue;
-            double num4 = double.MinValue;
+            double minX = double.MaxValue;
+            double minY = double.MaxValue;
+            double maxX = double.MinValue;
+            double maxY = double.MinValue;
             foreach (KeyValuePair<int, TouchStroke> touchStroke in touchStrokes)
             {
                 TouchStroke value = touchStroke.Value;
                 if (!value.IsEmpty())
                 {
                     TPoint tPoint = value.points.Last();
-                    num = ValvoroUtil.min(num, tPoint.X);
-                    num2 = ValvoroUtil.min(num2, tPoint.Y);
-                    num3 = ValvoroUtil.max(num3, tPoint.X);
-                    num4 = ValvoroUtil.max(num4, tPoint.Y);
+                    minX = ValvoroUtil.min(minX, tPoint.X);
+                    minY = ValvoroUtil.min(minY, tPoint.Y);
+                    maxX = ValvoroUtil.max(maxX, tPoint.X);
+                    maxY = ValvoroUtil.max(maxY, tPoint.Y);
                 }
             }
-            return new Point((num + num3) / 2.0, (num2 + num4) / 2.0);
+            return new Point((minX + maxX) / 2.0, (minY + maxY) / 2.0);
         }
 
         private void InkCanvasEx_TouchUp(object sender, TouchEventArgs e)
@@ -597,21 +597,21 @@ namespace EasyClassServer.ValvoroControl
         /// </summary>
         private void ClearTouchPoints(int Timestamp)
         {
-            bool flag;
+            bool done;
             do
             {
-                flag = true;
+                done = true;
                 foreach (KeyValuePair<int, TouchStroke> touchStroke in touchStrokes)
                 {
                     if (Timestamp - touchStroke.Value.LastActive > 2000.0)
                     {
                         touchStrokes.Remove(touchStroke.Key);
-                        flag = false;
+                        done = false;
                         break;
                     }
                 }
             }
-            while (!flag);
+            while (!done);
         }
 
         /// <summary>
@@ -635,31 +635,31 @@ namespace EasyClassServer.ValvoroControl
             Point point2 = new Point((frameworkElement.Width + frameworkElement.ActualWidth) / 2.0, (frameworkElement.Height - frameworkElement.ActualHeight) / 2.0);
             Point point3 = new Point((frameworkElement.Width - frameworkElement.ActualWidth) / 2.0, (frameworkElement.Height + frameworkElement.ActualHeight) / 2.0);
             Point point4 = new Point((frameworkElement.Width + frameworkElement.ActualWidth) / 2.0, (frameworkElement.Height + frameworkElement.ActualHeight) / 2.0);
-            Point[] array = new Point[4]
+            Point[] corners = new Point[4]
             {
                 point,
                 point2,
                 point3,
                 point4
             };
-            Matrix value = frameworkElement.RenderTransform.Value;
-            double num = double.MaxValue;
-            double num2 = double.MaxValue;
-            double num3 = double.MinValue;
-            double num4 = double.MinValue;
+            Matrix transform = frameworkElement.RenderTransform.Value;
+            double minX = double.MaxValue;
+            double minY = double.MaxValue;
+            double maxX = double.MinValue;
+            double maxY = double.MinValue;
             for (int i = 0; i < 4; i++)
             {
-                array[i] = Point.Multiply(array[i], value) + new Vector(left, top);
-                num = ValvoroUtil.min(num, array[i].X);
-                num2 = ValvoroUtil.min(num2, array[i].Y);
-                num3 = ValvoroUtil.max(num3, array[i].X);
-                num4 = ValvoroUtil.max(num4, array[i].Y);
+                corners[i] = Point.Multiply(corners[i], transform) + new Vector(left, top);
+                minX = ValvoroUtil.min(minX, corners[i].X);
+                minY = ValvoroUtil.min(minY, corners[i].Y);
+                maxX = ValvoroUtil.max(maxX, corners[i].X);
+                maxY = ValvoroUtil.max(maxY, corners[i].Y);
             }
             // Rect throws on a negative size, and NaN or infinite corners can produce one. In that
             // case the default Rect is returned.
             try
             {
-                return new Rect(num, num2, num3 - num, num4 - num2);
+                return new Rect(minX, minY, maxX - minX, maxY - minY);
             }
             catch
             {
@@ -676,8 +676,8 @@ namespace EasyClassServer.ValvoroControl
         private void MultiplyItemMatrix(object o, Matrix m)
         {
             FrameworkElement frameworkElement = o as FrameworkElement;
-            Matrix m2 = Matrix.Multiply(frameworkElement.RenderTransform.Value, m);
-            frameworkElement.RenderTransform = new MatrixTransform(m2);
+            Matrix product = Matrix.Multiply(frameworkElement.RenderTransform.Value, m);
+            frameworkElement.RenderTransform = new MatrixTransform(product);
         }
 
         /// <summary>
@@ -687,7 +687,7 @@ namespace EasyClassServer.ValvoroControl
         /// </summary>
         private void HandleSelect()
         {
-            bool flag = false;
+            bool found = false;
             Rect rect = default(Rect);
             ArrayList arrayList = new ArrayList();
             if (ValvoroUtil.distance(leftDownPoint, leftMovePoint) < 6.0)
@@ -699,18 +699,18 @@ namespace EasyClassServer.ValvoroControl
                         Rect bounds = stroke.GetBounds();
                         rect = new Rect(bounds.TopLeft, bounds.Size);
                         arrayList.Add(stroke);
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!found)
                 {
                     // Polygons and ellipses use their own shape hit test, so a click inside the
                     // empty bounding box of a line or ellipse does not select it. Other items use
                     // the transformed bounding box.
-                    for (int num = Items.Count - 1; num >= 0; num--)
+                    for (int i = Items.Count - 1; i >= 0; i--)
                     {
-                        FrameworkElement frameworkElement = Items[num];
+                        FrameworkElement frameworkElement = Items[i];
                         Rect itemBoundingRect = GetItemBoundingRect(frameworkElement);
                         if (typeof(MyPolygon).IsInstanceOfType(frameworkElement))
                         {
@@ -720,7 +720,7 @@ namespace EasyClassServer.ValvoroControl
                             }
                             rect = itemBoundingRect;
                             arrayList.Add(frameworkElement);
-                            flag = true;
+                            found = true;
                         }
                         else if (typeof(MyEllipse).IsInstanceOfType(frameworkElement))
                         {
@@ -730,15 +730,15 @@ namespace EasyClassServer.ValvoroControl
                             }
                             rect = itemBoundingRect;
                             arrayList.Add(frameworkElement);
-                            flag = true;
+                            found = true;
                         }
                         else if (itemBoundingRect.Contains(leftDownPoint))
                         {
                             rect = itemBoundingRect;
                             arrayList.Add(frameworkElement);
-                            flag = true;
+                            found = true;
                         }
-                        if (flag)
+                        if (found)
                         {
                             break;
                         }
@@ -748,51 +748,51 @@ namespace EasyClassServer.ValvoroControl
             else
             {
                 Rect hotboxPos = GetHotboxPos();
-                foreach (System.Windows.Ink.Stroke stroke2 in base.Strokes)
+                foreach (System.Windows.Ink.Stroke stroke in base.Strokes)
                 {
-                    if (stroke2.HitTest(hotboxPos, 1))
+                    if (stroke.HitTest(hotboxPos, 1))
                     {
-                        Rect bounds2 = stroke2.GetBounds();
-                        rect = ValvoroUtil.UnionRect(rect, bounds2);
-                        arrayList.Add(stroke2);
-                        flag = true;
+                        Rect bounds = stroke.GetBounds();
+                        rect = ValvoroUtil.UnionRect(rect, bounds);
+                        arrayList.Add(stroke);
+                        found = true;
                     }
                 }
                 foreach (FrameworkElement item in Items)
                 {
-                    Rect itemBoundingRect2 = GetItemBoundingRect(item);
+                    Rect itemBoundingRect = GetItemBoundingRect(item);
                     // Items with a zero, NaN or infinite width are skipped, so unlaid-out elements
                     // cannot spread the union box.
-                    if (itemBoundingRect2.Width != 0.0 && !double.IsNaN(itemBoundingRect2.Width) && !double.IsInfinity(itemBoundingRect2.Width))
+                    if (itemBoundingRect.Width != 0.0 && !double.IsNaN(itemBoundingRect.Width) && !double.IsInfinity(itemBoundingRect.Width))
                     {
                         if (typeof(MyPolygon).IsInstanceOfType(item))
                         {
                             if ((item as MyPolygon).HitTest(hotboxPos))
                             {
-                                rect = ValvoroUtil.UnionRect(rect, itemBoundingRect2);
+                                rect = ValvoroUtil.UnionRect(rect, itemBoundingRect);
                                 arrayList.Add(item);
-                                flag = true;
+                                found = true;
                             }
                         }
                         else if (typeof(MyEllipse).IsInstanceOfType(item))
                         {
                             if ((item as MyEllipse).HitTest(hotboxPos))
                             {
-                                rect = ValvoroUtil.UnionRect(rect, itemBoundingRect2);
+                                rect = ValvoroUtil.UnionRect(rect, itemBoundingRect);
                                 arrayList.Add(item);
-                                flag = true;
+                                found = true;
                             }
                         }
-                        else if (itemBoundingRect2.IntersectsWith(hotboxPos))
+                        else if (itemBoundingRect.IntersectsWith(hotboxPos))
                         {
-                            rect = ValvoroUtil.UnionRect(rect, itemBoundingRect2);
+                            rect = ValvoroUtil.UnionRect(rect, itemBoundingRect);
                             arrayList.Add(item);
-                            flag = true;
+                            found = true;
                         }
                     }
                 }
             }
-            if (flag)
+            if (found)
             {
                 selectBox.Show(rect, arrayList);
             }
@@ -830,12 +830,12 @@ namespace EasyClassServer.ValvoroControl
                     // shape is kept.
                     if (ShapeElement != null)
                     {
-                        bool flag = true;
+                        bool kept = true;
                         if (ShapeElement.Width < 48.0 && ShapeElement.Height < 48.0)
                         {
                             Items.Remove(ShapeElement);
                             Children.Remove(ShapeElement);
-                            flag = false;
+                            kept = false;
                         }
                         // Marking the shape done ends its drawing stage.
                         if (typeof(MyEllipse).IsInstanceOfType(ShapeElement))
@@ -847,7 +847,7 @@ namespace EasyClassServer.ValvoroControl
                             (ShapeElement as MyPolygon).IsDone = true;
                         }
                         ShapeElement = null;
-                        if (flag)
+                        if (kept)
                         {
                             OnPainterChanged();
                         }
@@ -1037,10 +1037,10 @@ namespace EasyClassServer.ValvoroControl
                 }
                 else if (Items.Contains(item))
                 {
-                    Matrix m2 = default(Matrix);
+                    Matrix scale = default(Matrix);
                     Point itemPos = GetItemPos(item);
-                    m2.ScaleAt(sx, sy, pt.X - itemPos.X, pt.Y - itemPos.Y);
-                    MultiplyItemMatrix(item, m2);
+                    scale.ScaleAt(sx, sy, pt.X - itemPos.X, pt.Y - itemPos.Y);
+                    MultiplyItemMatrix(item, scale);
                 }
             }
         }
@@ -1060,10 +1060,10 @@ namespace EasyClassServer.ValvoroControl
                 }
                 else if (Items.Contains(item))
                 {
-                    Matrix m2 = default(Matrix);
+                    Matrix rotation = default(Matrix);
                     Point itemPos = GetItemPos(item);
-                    m2.RotateAt(ang, pt.X - itemPos.X, pt.Y - itemPos.Y);
-                    MultiplyItemMatrix(item, m2);
+                    rotation.RotateAt(ang, pt.X - itemPos.X, pt.Y - itemPos.Y);
+                    MultiplyItemMatrix(item, rotation);
                 }
             }
         }
@@ -1081,18 +1081,18 @@ namespace EasyClassServer.ValvoroControl
             Rect rect = default(Rect);
             foreach (object item in a)
             {
-                Rect rect2 = default(Rect);
+                Rect itemRect = default(Rect);
                 if (base.Strokes.Contains(item))
                 {
-                    rect2 = (item as System.Windows.Ink.Stroke).GetBounds();
+                    itemRect = (item as System.Windows.Ink.Stroke).GetBounds();
                 }
                 else if (Items.Contains(item))
                 {
-                    rect2 = GetItemBoundingRect(item);
+                    itemRect = GetItemBoundingRect(item);
                 }
-                if (!rect2.IsEmpty)
+                if (!itemRect.IsEmpty)
                 {
-                    rect = ValvoroUtil.UnionRect(rect, rect2);
+                    rect = ValvoroUtil.UnionRect(rect, itemRect);
                 }
             }
             return rect;
@@ -1106,26 +1106,26 @@ namespace EasyClassServer.ValvoroControl
         public void onDeleteSelectedItems()
         {
             ArrayList selectedItems = selectBox.selectedItems;
-            bool flag;
+            bool done;
             do
             {
-                flag = true;
+                done = true;
                 foreach (object item in selectedItems)
                 {
                     if (base.Strokes.Contains(item))
                     {
                         base.Strokes.Remove(item as System.Windows.Ink.Stroke);
-                        flag = false;
+                        done = false;
                     }
                     else if (Items.Contains(item))
                     {
                         Items.Remove(item as FrameworkElement);
                         Children.Remove(item as FrameworkElement);
-                        flag = false;
+                        done = false;
                     }
                 }
             }
-            while (!flag);
+            while (!done);
             selectBox.selectedItems.Clear();
             selectBox.Show(false);
             OnPainterChanged();
@@ -1139,22 +1139,22 @@ namespace EasyClassServer.ValvoroControl
         public void onSetSelectedItemsTopmost()
         {
             System.Windows.Ink.StrokeCollection strokeCollection = new System.Windows.Ink.StrokeCollection();
-            bool flag;
+            bool done;
             do
             {
-                flag = true;
+                done = true;
                 foreach (System.Windows.Ink.Stroke stroke in base.Strokes)
                 {
                     if (selectBox.selectedItems.Contains(stroke))
                     {
                         strokeCollection.Add(stroke);
                         base.Strokes.Remove(stroke);
-                        flag = false;
+                        done = false;
                         break;
                     }
                 }
             }
-            while (!flag);
+            while (!done);
             base.Strokes.Add(strokeCollection);
         }
 
@@ -1197,33 +1197,33 @@ namespace EasyClassServer.ValvoroControl
         public ArrayList cloneItems(ArrayList a)
         {
             ArrayList arrayList = new ArrayList();
-            foreach (object item2 in a)
+            foreach (object item in a)
             {
-                if (base.Strokes.Contains(item2))
+                if (base.Strokes.Contains(item))
                 {
-                    System.Windows.Ink.Stroke stroke = (item2 as System.Windows.Ink.Stroke).Clone();
+                    System.Windows.Ink.Stroke stroke = (item as System.Windows.Ink.Stroke).Clone();
                     arrayList.Add(stroke);
                     base.Strokes.Add(stroke);
                 }
                 else
                 {
-                    if (!Items.Contains(item2))
+                    if (!Items.Contains(item))
                     {
                         continue;
                     }
-                    if (item2.GetType() == typeof(System.Windows.Controls.Image))
+                    if (item.GetType() == typeof(System.Windows.Controls.Image))
                     {
-                        System.Windows.Controls.Image image = item2 as System.Windows.Controls.Image;
-                        System.Windows.Controls.Image image2 = new System.Windows.Controls.Image();
-                        image2.Source = image.Source.Clone();
-                        image2.Width = image.Width;
-                        image2.Height = image.Height;
-                        SetLeft(image2, GetLeft(image));
-                        SetTop(image2, GetTop(image));
-                        image2.RenderTransform = image.RenderTransform.Clone();
-                        Items.Add(image2);
-                        Children.Add(image2);
-                        arrayList.Add(image2);
+                        System.Windows.Controls.Image image = item as System.Windows.Controls.Image;
+                        System.Windows.Controls.Image copy = new System.Windows.Controls.Image();
+                        copy.Source = image.Source.Clone();
+                        copy.Width = image.Width;
+                        copy.Height = image.Height;
+                        SetLeft(copy, GetLeft(image));
+                        SetTop(copy, GetTop(image));
+                        copy.RenderTransform = image.RenderTransform.Clone();
+                        Items.Add(copy);
+                        Children.Add(copy);
+                        arrayList.Add(copy);
                     }
                 }
             }
@@ -1256,8 +1256,8 @@ namespace EasyClassServer.ValvoroControl
             }
             else if (source.Width >= base.ActualWidth || source.Height >= base.ActualHeight)
             {
-                double num = base.ActualHeight - 80.0;
-                Rect rc = new Rect(0.0, 10.0, base.ActualWidth, num - 10.0);
+                double bottom = base.ActualHeight - 80.0;
+                Rect rc = new Rect(0.0, 10.0, base.ActualWidth, bottom - 10.0);
                 rect = ValvoroUtil.putCenter(image.Source.Width, image.Source.Height, rc);
             }
             else
@@ -1282,22 +1282,22 @@ namespace EasyClassServer.ValvoroControl
         /// </summary>
         public void RemoveAllImages()
         {
-            bool flag;
+            bool done;
             do
             {
-                flag = true;
+                done = true;
                 foreach (FrameworkElement item in Items)
                 {
                     if (typeof(System.Windows.Controls.Image) == item.GetType())
                     {
                         Children.Remove(item);
                         Items.Remove(item);
-                        flag = false;
+                        done = false;
                         break;
                     }
                 }
             }
-            while (!flag);
+            while (!done);
         }
 
         /// <summary>
@@ -1332,11 +1332,11 @@ namespace EasyClassServer.ValvoroControl
                 image.Source = emojiImageSource;
                 image.Stretch = Stretch.Fill;
                 Rect rect = new Rect(pt.X - 64.0, pt.Y - 64.0, 128.0, 128.0);
-                Rect rect2 = ValvoroUtil.putCenter(image.Source.Width, image.Source.Height, rect);
-                System.Windows.Controls.InkCanvas.SetLeft(image, rect2.Left);
-                System.Windows.Controls.InkCanvas.SetTop(image, rect2.Top);
-                image.Width = rect2.Width;
-                image.Height = rect2.Height;
+                Rect fitted = ValvoroUtil.putCenter(image.Source.Width, image.Source.Height, rect);
+                System.Windows.Controls.InkCanvas.SetLeft(image, fitted.Left);
+                System.Windows.Controls.InkCanvas.SetTop(image, fitted.Top);
+                image.Width = fitted.Width;
+                image.Height = fitted.Height;
                 image.Visibility = Visibility.Visible;
                 image.IsManipulationEnabled = false;
                 Items.Add(image);
@@ -1456,13 +1456,13 @@ namespace EasyClassServer.ValvoroControl
         /// </summary>
         public BitmapFrame Save()
         {
-            int num = (int)base.ActualWidth;
-            int num2 = (int)base.ActualHeight;
-            if (num == 0 || num2 == 0)
+            int width = (int)base.ActualWidth;
+            int height = (int)base.ActualHeight;
+            if (width == 0 || height == 0)
             {
                 return null;
             }
-            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(num, num2, 96.0, 96.0, PixelFormats.Pbgra32);
+            RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(width, height, 96.0, 96.0, PixelFormats.Pbgra32);
             renderTargetBitmap.Render(this);
             return BitmapFrame.Create(renderTargetBitmap);
         }
@@ -1480,7 +1480,7 @@ namespace EasyClassServer.ValvoroControl
         /// <summary>
         /// Skipped before layout, so an existing thumbnail is not replaced with nothing.
         /// </summary>
-        public void CreateThumnail()
+        public void CreateThumbnail()
         {
             if (base.ActualWidth != 0.0 && base.ActualHeight != 0.0)
             {
@@ -1506,10 +1506,10 @@ namespace EasyClassServer.ValvoroControl
                 {
                     base.Strokes.Add(item);
                 }
-                foreach (FrameworkElement item2 in scene.Items)
+                foreach (FrameworkElement element in scene.Items)
                 {
-                    Children.Add(item2);
-                    Items.Add(item2);
+                    Children.Add(element);
+                    Items.Add(element);
                 }
             }
         }

@@ -276,16 +276,16 @@ namespace EasyClassServer.ValvoroControl
             {
                 // Unfilled shapes accept only Intersects or FullyInside. Filled shapes accept any
                 // result above Empty, which includes FullyContains.
-                var flag = _polygonGeometry.FillContainsWithDetail(pg);
+                var detail = _polygonGeometry.FillContainsWithDetail(pg);
 
-                return flag == IntersectionDetail.Intersects || flag == IntersectionDetail.FullyInside;
+                return detail == IntersectionDetail.Intersects || detail == IntersectionDetail.FullyInside;
 
             }
             else
             {
-                var flag = _polygonGeometry.FillContainsWithDetail(pg);
+                var detail = _polygonGeometry.FillContainsWithDetail(pg);
 
-                return flag > IntersectionDetail.Empty;
+                return detail > IntersectionDetail.Empty;
             }
 
 

@@ -66,15 +66,15 @@ namespace EasyClassServer.ValvoroControl
             add { this.AddHandler(ClickedEvent, value); }
             remove { this.RemoveHandler(ClickedEvent, value); }
         }
-        object _AttatchObj = null;
-        public object AttatchObj
+        object _AttachObj = null;
+        public object AttachObj
         {
             set
             {
-                _AttatchObj = value;
+                _AttachObj = value;
                 // The name turns blue while an object is attached and returns to black when it is
                 // cleared.
-                if (_AttatchObj == null)
+                if (_AttachObj == null)
                 {
                     this.NameCtrl.Foreground = new SolidColorBrush(Colors.Black);
                 }
@@ -85,7 +85,7 @@ namespace EasyClassServer.ValvoroControl
             }
             get
             {
-                return _AttatchObj;
+                return _AttachObj;
             }
         }
         private void UserControl_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

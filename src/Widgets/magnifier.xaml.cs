@@ -16,9 +16,9 @@ namespace EasyClassServer.Widgets
         /// The captured desktop, null before the first capture and after hiding.
         /// </summary>
         private BitmapImage image = null;
-        private bool Draging = false;
-        private bool CornerDraging = false;
-        private bool BorderDraging = false;
+        private bool Dragging = false;
+        private bool CornerDragging = false;
+        private bool BorderDragging = false;
         private Point DragPoint;
         private Rect _LastRect;
         private Point _LastCenter;
@@ -272,7 +272,7 @@ namespace EasyClassServer.Widgets
         private void canv_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.canv.CaptureMouse();
-            this.Draging = true;
+            this.Dragging = true;
             DragPoint = e.GetPosition(this);
             // Moves are computed from the snapshot taken at mouse down plus the total pointer
             // offset. A clamped position therefore does not build up drift.
@@ -282,12 +282,12 @@ namespace EasyClassServer.Widgets
         private void canv_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             this.canv.ReleaseMouseCapture();
-            this.Draging = false;
+            this.Dragging = false;
         }
 
         private void canv_MouseMove(object sender, MouseEventArgs e)
         {
-            if (this.Draging && e.LeftButton == MouseButtonState.Pressed)
+            if (this.Dragging && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point newPoint = e.GetPosition(this);
                 Vector delta = Point.Subtract(newPoint, DragPoint);
@@ -311,7 +311,7 @@ namespace EasyClassServer.Widgets
             DragPoint = e.GetPosition(this);
             _LastRect = MagnifierRect;
 
-            this.CornerDraging = true;
+            this.CornerDragging = true;
             // Marked handled so the canvas handler, which would start a move, never sees this
             // press.
             e.Handled = true;
@@ -320,13 +320,13 @@ namespace EasyClassServer.Widgets
         private void corner_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             (sender as FrameworkElement).ReleaseMouseCapture();
-            this.CornerDraging = false;
+            this.CornerDragging = false;
             e.Handled = true;
         }
 
         private void corner_MouseMove(object sender, MouseEventArgs e)
         {
-            if (this.CornerDraging && e.LeftButton == MouseButtonState.Pressed)
+            if (this.CornerDragging && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point newPoint = e.GetPosition(this);
                 double sLeft, sRight, sTop, sBottom;
@@ -395,20 +395,20 @@ namespace EasyClassServer.Widgets
             (sender as FrameworkElement).CaptureMouse();
             DragPoint = e.GetPosition(this);
             _LastRect = MagnifierRect;
-            this.BorderDraging = true;
+            this.BorderDragging = true;
             e.Handled = true;
         }
 
         private void border_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             (sender as FrameworkElement).ReleaseMouseCapture();
-            this.BorderDraging = false;
+            this.BorderDragging = false;
             e.Handled = true;
         }
 
         private void border_MouseMove(object sender, MouseEventArgs e)
         {
-            if (this.BorderDraging && e.LeftButton == MouseButtonState.Pressed)
+            if (this.BorderDragging && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point newPoint = e.GetPosition(this);
                 double sLeft = _LastRect.Left;
@@ -600,21 +600,21 @@ namespace EasyClassServer.Widgets
             _LastCenter = MagnifierCenterPoint;
             _LastRect = MagnifierRect;
             DragPoint = e.GetPosition(this);
-            // Shares BorderDraging with the straight edges, so the ring uses the same on/off flag.
-            this.BorderDraging = true;
+            // Shares BorderDragging with the straight edges, so the ring uses the same on/off flag.
+            this.BorderDragging = true;
             e.Handled = true;
         }
 
         private void CircleBorder_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             (sender as FrameworkElement).ReleaseMouseCapture();
-            this.BorderDraging = false;
+            this.BorderDragging = false;
             e.Handled = true;
         }
 
         private void CircleBorder_MouseMove(object sender, MouseEventArgs e)
         {
-            if (this.BorderDraging && e.LeftButton == MouseButtonState.Pressed)
+            if (this.BorderDragging && e.LeftButton == MouseButtonState.Pressed)
             {
                 Point newPoint = e.GetPosition(this);
                 Vector LastVec = Point.Subtract(_LastCenter, DragPoint);
