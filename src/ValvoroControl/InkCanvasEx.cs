@@ -209,7 +209,7 @@ namespace EasyClassServer.ValvoroControl
         {
             selectBox = sb;
             selectBox.onPosChanged += onSelectedPosChanged;
-            selectBox.onScale += onSacle;
+            selectBox.onScale += onScale;
             selectBox.onRotate += onRotate;
             selectBox.getBounds += getBounds;
             selectBox.onTransformEnd += onTransformEnd;
@@ -275,7 +275,7 @@ namespace EasyClassServer.ValvoroControl
                 eraserDetectorTimer.Stop();
                 if (DetectEraser(touchPoint, e))
                 {
-                    StartEraser(touchPoint.Position, 72, 96);
+                    StartEraser(touchPoint.Position, BIGERASER_WIDTH, BIGERASER_HEIGHT);
                 }
             }
         }
@@ -295,21 +295,6 @@ namespace EasyClassServer.ValvoroControl
                 if (workMode != value)
                 {
                     workMode = value;
-                    switch (workMode)
-                    {
-                        case InkCanvasWorkMode.WorkMode_Cursor:
-                            break;
-                        case InkCanvasWorkMode.WorkMode_Pencil:
-                            break;
-                        case InkCanvasWorkMode.WorkMode_Marker:
-                            break;
-                        case InkCanvasWorkMode.WorkMode_Eraser:
-                            break;
-                        case InkCanvasWorkMode.WorkMode_Emoji:
-                            break;
-                        case InkCanvasWorkMode.WorkMode_Shape:
-                            break;
-                    }
                     if (onModeChanged != null)
                     {
                         onModeChanged(workMode);
@@ -538,7 +523,7 @@ namespace EasyClassServer.ValvoroControl
         public void StartEraser(Point pt, int ew, int eh, bool rectShape = true)
         {
             eraseAny = false;
-            eraserHitTester = ((!rectShape) ? base.Strokes.GetIncrementalStrokeHitTester(new EllipseStylusShape(ew, eh)) : base.Strokes.GetIncrementalStrokeHitTester(new RectangleStylusShape(ew, eh)));
+            eraserHitTester = rectShape ? base.Strokes.GetIncrementalStrokeHitTester(new RectangleStylusShape(ew, eh)) : base.Strokes.GetIncrementalStrokeHitTester(new EllipseStylusShape(ew, eh));
             eraserHitTester.StrokeHit += EraserHitTester_StrokeHit;
             eraserHitTester.AddPoints(new StylusPointCollection(new Point[1]
             {
@@ -595,7 +580,7 @@ namespace EasyClassServer.ValvoroControl
         /// timestamp, so lost up events do not leave entries behind. The scan starts again after
         /// each removal, because a Dictionary cannot change while it is being enumerated.
         /// </summary>
-        private void ClearTouchPoints(int Timestamp)
+        private void ClearTouchPoints(int timestamp)
         {
             bool done;
             do
@@ -603,7 +588,7 @@ namespace EasyClassServer.ValvoroControl
                 done = true;
                 foreach (KeyValuePair<int, TouchStroke> touchStroke in touchStrokes)
                 {
-                    if (Timestamp - touchStroke.Value.LastActive > 2000.0)
+                    if (timestamp - touchStroke.Value.LastActive > 2000.0)
                     {
                         touchStrokes.Remove(touchStroke.Key);
                         done = false;
@@ -882,7 +867,7 @@ namespace EasyClassServer.ValvoroControl
                     }
                     break;
                 case InkCanvasWorkMode.WorkMode_Eraser:
-                    StartEraser(position, 36, 48);
+                    StartEraser(position, SMALLERASER_WIDTH, SMALLERASER_HEIGHT);
                     break;
                 case InkCanvasWorkMode.WorkMode_Shape:
                     InsertShape(position);
@@ -944,7 +929,7 @@ namespace EasyClassServer.ValvoroControl
                         // positive size. Polygon points are stored relative to the element's
                         // top-left corner.
                         Rect rect = new Rect(leftDownPoint, leftMovePoint);
-                        Vector vector = new Vector(0.0 - rect.Left, 0.0 - rect.Top);
+                        Vector vector = new Vector(-rect.Left, -rect.Top);
                         if (typeof(MyPolygon).IsInstanceOfType(ShapeElement))
                         {
                             PointCollection pointCollection = new PointCollection();
@@ -957,7 +942,7 @@ namespace EasyClassServer.ValvoroControl
                                         // from (100,100) to (200,150) places the element at
                                         // (92,92), sized 116x66, with points (8,8) and (108,58).
                                         rect.Inflate(8.0, 8.0);
-                                        vector = new Vector(0.0 - rect.Left, 0.0 - rect.Top);
+                                        vector = new Vector(-rect.Left, -rect.Top);
                                         pointCollection.Add(leftDownPoint + vector);
                                         pointCollection.Add(leftMovePoint + vector);
                                         break;
@@ -1025,7 +1010,7 @@ namespace EasyClassServer.ValvoroControl
         /// its Left and Top, so the pivot is moved into item space first. For example, a pivot of
         /// (300,200) and an item at (100,50) give (200,150).
         /// </summary>
-        private void onSacle(ArrayList a, Point pt, double sx, double sy)
+        private void onScale(ArrayList a, Point pt, double sx, double sy)
         {
             Matrix m = default(Matrix);
             m.ScaleAt(sx, sy, pt.X, pt.Y);
@@ -1170,11 +1155,11 @@ namespace EasyClassServer.ValvoroControl
         }
 
         /// <summary>
-        /// Each item is scaled about the pivot shifted into its own space, as in onSacle, and then
+        /// Each item is scaled about the pivot shifted into its own space, as in onScale, and then
         /// moved by the delta. Only Items entries are changed; strokes go through
         /// StrokesAppendMatrix.
         /// </summary>
-        public void ItemsAppendMatrix(ArrayList a, Point pt, double scalarX, double scalarY, double deltaX, double deletaY)
+        public void ItemsAppendMatrix(ArrayList a, Point pt, double scalarX, double scalarY, double deltaX, double deltaY)
         {
             foreach (object item in a)
             {
@@ -1183,7 +1168,7 @@ namespace EasyClassServer.ValvoroControl
                     Matrix m = default(Matrix);
                     Point itemPos = GetItemPos(item);
                     m.ScaleAt(scalarX, scalarY, pt.X - itemPos.X, pt.Y - itemPos.Y);
-                    m.Translate(deltaX, deletaY);
+                    m.Translate(deltaX, deltaY);
                     MultiplyItemMatrix(item, m);
                 }
             }
