@@ -32,7 +32,7 @@ namespace EasyClassServer
 
             // Messages for every group arrive here; OnAppendMessage keeps only those for this
             // window's group.
-            curGroup.MessageRecved += OnAppendMessage;
+            curGroup.MessageReceived += OnAppendMessage;
         }
 
         private void BtnFile_Click(object sender, RoutedEventArgs e)

@@ -87,7 +87,7 @@ namespace EasyClassServer
         }
 
         public delegate void MessageEventHandler(int groupId, string id, string type, string content, long timeStamp);
-        public event MessageEventHandler MessageRecved = (a,b,c,d,e)=> { };
+        public event MessageEventHandler MessageReceived = (a,b,c,d,e)=> { };
 
         public StudentGroup(int groupId)
         {
@@ -114,7 +114,7 @@ namespace EasyClassServer
 
         public void AppendMessage(string id, string type, string content, long timeStamp)
         {
-            MessageRecved(_groupId, id, type, content, timeStamp);
+            MessageReceived(_groupId, id, type, content, timeStamp);
         }
 
         void OnRosterChanged(object sender, RosterChangedEventArgs e)

@@ -99,7 +99,7 @@ namespace EasyClassServer
         /// </summary>
         public static TaskManager Inst = new TaskManager();
         private Dictionary<ECTaskID, ECTask> _taskList = new Dictionary<ECTaskID, ECTask>(); //进行的任务的字典
-        private bool _snapshoting = false; //快照是否正在进行
+        private bool _snapshotting = false; //快照是否正在进行
 
         public StatusHandler OnStatusChanged = delegate { return; };
         protected TaskManager()
@@ -145,16 +145,16 @@ namespace EasyClassServer
         }
 
         // 快照是否正在进行
-        public bool Snapshoting
+        public bool Snapshotting
         {
-            get { return _snapshoting; }
+            get { return _snapshotting; }
 
             // Only stores the flag and raises no event.
             set
             {
-                if (_snapshoting != value)
+                if (_snapshotting != value)
                 {
-                    _snapshoting = value;
+                    _snapshotting = value;
                 }
             }
         }
