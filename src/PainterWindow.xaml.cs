@@ -783,7 +783,7 @@ namespace EasyClassServer
             {
                 inkCanv.CurShape = ShapeType.S_Line;
             }
-            else if (sender == shapeRenctangle)
+            else if (sender == shapeRectangle)
             {
                 inkCanv.CurShape = ShapeType.S_Rectangle;
             }

@@ -80,7 +80,7 @@ namespace EasyClassServer
                     TBQuestionCount.Visibility = Visibility.Hidden;
                     QAChoiceCountLayout.Visibility = Visibility.Hidden;
                     QACountLayout.Visibility = Visibility.Hidden;
-                    QAKeysLayout0.Visibility = Visibility.Hidden;
+                    QAKeysPane.Visibility = Visibility.Hidden;
                 }
                 else
                 if (value == QAType.QA_Blank || value == QAType.QA_YesNo)
@@ -521,7 +521,7 @@ namespace EasyClassServer
             DoingLayout.Visibility = Visibility.Hidden;
             if (!QAKey.IsImageType(CurrentType))
             {
-                QAKeysLayout0.Visibility = Visibility.Visible;
+                QAKeysPane.Visibility = Visibility.Visible;
             }
             BtnStopQA.Visibility = Visibility.Hidden;
             BtnQuitQA.Visibility = Visibility.Visible;

@@ -33,7 +33,7 @@ namespace EasyClassServer
 
         /// <summary>
         /// Group mode is used when any group exists; otherwise the window lists every student.
-        /// Later handlers tell the mode apart by Scroll1.IsVisible.
+        /// Later handlers tell the mode apart by GroupScroll.IsVisible.
         /// </summary>
         public RewardWindow()
         {
@@ -46,7 +46,7 @@ namespace EasyClassServer
 
             if (GroupList.Inst.Count != 0)
             {
-                Scroll1.Visibility = Visibility.Visible;
+                GroupScroll.Visibility = Visibility.Visible;
                 foreach (var group in GroupList.Inst.Sorted)
                 {
                     var item = new GroupItem2(group);
@@ -56,7 +56,7 @@ namespace EasyClassServer
             }
             else
             {
-                Border2.Visibility = Visibility.Visible;
+                StudentBorder.Visibility = Visibility.Visible;
                 foreach (var stu in StudentRoster.Inst.Roster)
                 {
                     var item = new StudentItem6(stu);
@@ -116,7 +116,7 @@ namespace EasyClassServer
             {
                 StudentPanel.Children.Clear();
 
-                if (Scroll1.IsVisible)
+                if (GroupScroll.IsVisible)
                 {
                     foreach (object obj in GroupLayout.Children)
                     {
@@ -202,7 +202,7 @@ namespace EasyClassServer
         {
             bool select = BtnSelectAll.IsChecked == true;
 
-            if (Scroll1.IsVisible)
+            if (GroupScroll.IsVisible)
             {
                 foreach (var obj in GroupLayout.Children)
                 {
