@@ -24,8 +24,8 @@ namespace EasyClassServer {
                     // Thumb travel excludes the thumb's own width so it stays on the track at 1.
                     // With a 300-wide track and a 20-wide thumb, 0.5 fills 150 and puts the thumb
                     // at 140.
-                    double wid = Track1.ActualWidth - Thumb.ActualWidth;
-                    Track2.Width = Track1.ActualWidth * _Value;
+                    double wid = Track.ActualWidth - Thumb.ActualWidth;
+                    TrackFill.Width = Track.ActualWidth * _Value;
                     Canvas.SetLeft(Thumb, wid * _Value);
                     // Truncates rather than rounds, so 0.999 shows 99%.
                     Label.Text = string.Format($"{(int)(_Value * 100)}%");
@@ -72,7 +72,7 @@ namespace EasyClassServer {
                     }
                 }
                 SolidColorBrush br = _IsSelected ? Br2 : Br1;
-                Thumb.Background = Track2.Background = br;
+                Thumb.Background = TrackFill.Background = br;
             }
         }
         SolidColorBrush Br1 = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#6DB5FF"));
