@@ -195,7 +195,7 @@ namespace EasyClassServer
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             JObject obj = new JObject();
-            obj["action"] = (int)DraviriaAction.ACTION_RACE_WINDOW_OPENED;         // 取数据
+            obj["action"] = (int)DraviriaAction.ACTION_RACE_WINDOW_OPENED; // 取数据
             NetServer.Inst.Send(NetServer.Inst.Master, "com.ixroria.smartclass.msg.MsgDraviria", obj);
 
             if (GroupList.Inst.Count == 0)
@@ -221,7 +221,7 @@ namespace EasyClassServer
         private void Window_Closed(object sender, EventArgs e)
         {
             JObject obj = new JObject();
-            obj["action"] = (int)DraviriaAction.ACTION_RACE_WINDOW_CLOSED;         // 清空数据
+            obj["action"] = (int)DraviriaAction.ACTION_RACE_WINDOW_CLOSED; // 清空数据
             NetServer.Inst.Send(NetServer.Inst.Master, "com.ixroria.smartclass.msg.MsgDraviria", obj);
 
             // The same object is reused, so this stop message carries no sessionId.
